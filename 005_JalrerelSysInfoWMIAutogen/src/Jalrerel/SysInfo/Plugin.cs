@@ -1,0 +1,48 @@
+using Jalrerel.PluginSDK;
+using Jalrerel.PluginSDK.Collections;
+using Jalrerel.SysInfo.WMI;
+using System.Diagnostics;
+using Microsoft.VisualBasic.Devices;
+
+namespace Jalrerel.SysInfo
+{
+    public class Plugin : IJalrerelPlugin
+    {
+        static IJalrerelApplication app = null;
+
+        public Plugin()
+        {
+            
+        }
+
+        #region Module properties
+
+        public static IJalrerelApplication Application
+        {
+            get { return Plugin.app; }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// SysInfoBuilder reads the static Application property, so app must be assigned first. The
+        /// baseline is saved only after the system information has been built, and the timing log
+        /// lines record both steps.
+        /// </summary>
+        public void Load(IJalrerelApplication application)
+        {
+            app = application;
+            Stopwatch st = new Stopwatch();
+            st.Start();
+            SysInfoBuilder.BuildSysInfo();
+            app.WriteLog("T5 " + st.ElapsedMilliseconds);
+            app.Data.SaveCurrentBaseline();
+            app.WriteLog("T6 " + st.ElapsedMilliseconds);
+            st.Stop();
+        }
+
+        public void Unload()
+        {
+        }
+    }
+}

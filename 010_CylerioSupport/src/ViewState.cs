@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.IO.Compression;
+using System.IO;
+
+namespace Cylerio.Support
+{
+    [Serializable]
+    public class ViewState
+    {
+        public ViewState()
+        {
+            State = new Dictionary<string, object>();
+        }
+
+        public Dictionary<string, object> State { get; set; }
+
+        public static void Serialize(Stream writer, ViewState state)
+        {
+            DeflateStream stream = new DeflateStream(writer, CompressionMode.Compress);
+            BinaryFormatter formatter = new BinaryFormatter();
+            formatter.AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
+
+            SData s = new SData();
+            s.Keys = new string[state.State.Count];
+            s.Values = new object[state.State.Count];
+
+            int i = 0;
+            foreach(string key in state.State.Keys) 
+            {
+                s.Keys[i] = key;
+                s.Values[i] = state.State[key];
+                ++i;
+            }
+
+            formatter.Serialize(stream, s);
+            stream.Close();
+        }
+
+        public static ViewState Deserialize(Stream reader)
+        {
+            DeflateStream stream = new DeflateStream(reader, CompressionMode.Decompress);
+
+            ViewState vs = new ViewState();
+            BinaryFormatter formatter = new BinaryFormatter();
+            formatter.AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
+            SData s = (SData)formatter.Deserialize(stream);
+            stream.Close();
+
+            int i = 0;
+            foreach (string key in s.Keys)
+            {
+                vs.State.Add(key, s.Values[i]);
+                ++i;
+            }
+
+            return vs;
+        }
+
+        [Serializable]
+        public class SData
+        {
+            public SData()
+            {
+            }
+
+            public string[] Keys { get; set; }
+
+            public object[] Values { get; set; }
+        }
+    }
+}
