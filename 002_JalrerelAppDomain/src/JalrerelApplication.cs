@@ -61,7 +61,7 @@ namespace Jalrerel.AppDomain
             foreach (string plugin in plugins)
             {
                 if (plugin.Length > 0)
-                    JalrerelPlugins.Plugins.Add((IJalrerelPlugin)Assembly.LoadFrom(plugin).CreateInstance(Namespace + "." + Path.GetFileNameWithoutExtension(plugin) + ".Plugin"));
+                    PluginSDK.JalrerelPlugins.Plugins.Add((IJalrerelPlugin)Assembly.LoadFrom(plugin).CreateInstance(Namespace + "." + Path.GetFileNameWithoutExtension(plugin) + ".Plugin"));
             }
         }
 

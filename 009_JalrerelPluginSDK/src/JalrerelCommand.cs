@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Collections.Specialized;
 
 using NETXPF.Library;
 using Jalrerel.PluginSDK.Diagnostics;

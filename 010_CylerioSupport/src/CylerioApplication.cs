@@ -455,11 +455,17 @@ namespace Cylerio.Support
 
         public Version CurrentVersion { get { return this.version; } set { this.version = value; } }
 
+        /// <summary>
+        /// Whether each version keeps its local files (state, log) in a folder of its own under LocalPath.
+        /// </summary>
+        public bool IncludeVersionInAppPath { get; set; }
+
         public string LocalPath
         {
             get
             {
-                return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\" + this.Product;
+                return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\" + this.Product +
+                    (IncludeVersionInAppPath ? @"\" + this.CurrentVersion : "");
             }
         }
 

@@ -16,9 +16,14 @@ namespace Cylerio.Support
 
         public Dictionary<string, object> State { get; set; }
 
+        /// <summary>
+        /// Whether the state file is deflated; a file is read back with the setting it was written with.
+        /// </summary>
+        public static bool UseCompression { get; set; } = true;
+
         public static void Serialize(Stream writer, ViewState state)
         {
-            DeflateStream stream = new DeflateStream(writer, CompressionMode.Compress);
+            Stream stream = UseCompression ? new DeflateStream(writer, CompressionMode.Compress) : writer;
             BinaryFormatter formatter = new BinaryFormatter();
             formatter.AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
 
@@ -40,7 +45,7 @@ namespace Cylerio.Support
 
         public static ViewState Deserialize(Stream reader)
         {
-            DeflateStream stream = new DeflateStream(reader, CompressionMode.Decompress);
+            Stream stream = UseCompression ? new DeflateStream(reader, CompressionMode.Decompress) : reader;
 
             ViewState vs = new ViewState();
             BinaryFormatter formatter = new BinaryFormatter();

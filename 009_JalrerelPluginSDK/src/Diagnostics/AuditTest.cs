@@ -218,6 +218,7 @@ namespace Jalrerel.PluginSDK.Diagnostics
         {
             double actualScoreSum = 0;
             double maxScoreSum = 0;
+            test.ExecuteResult.Succeeded = true;
 
             // Subtests must have MaxScore set beforehand. Only the subtests that succeed add to
             // both sums.
@@ -253,7 +254,6 @@ namespace Jalrerel.PluginSDK.Diagnostics
                 }
             });
 
-            test.ExecuteResult.Succeeded = true;
             test.ExecuteResult.Score = actualScoreSum;
             // MaxScore covers only the subtests that succeeded. With subtests of max 10 and 20
             // where the 20 fails, MaxScore becomes 10, and failed subtests do not lower the
