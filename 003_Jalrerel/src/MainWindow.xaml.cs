@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -50,7 +51,7 @@ namespace Jalrerel
             InitializeComponent();
 
             // Plugins have to be loaded after components are initialized
-            JalrerelPlugins.LoadAll(app);
+            PluginSDK.JalrerelPlugins.LoadAll(app);
 
             InitializeCommands();
             this.Loaded += new RoutedEventHandler(MainWindow_Loaded);
@@ -135,7 +136,8 @@ namespace Jalrerel
 
             // License agreement
 
-            PresentLicenseAgreement();
+            if (!PresentLicenseAgreement())
+                return;
 
             // With a batch script, the trial timer below is never started. A scripted run shows no
             // trial dialog and does no update or activation check.
@@ -546,7 +548,7 @@ namespace Jalrerel
         /// </summary>
         void MainWindow_Closed(object sender, EventArgs e)
         {
-            JalrerelPlugins.UnloadAll();
+            PluginSDK.JalrerelPlugins.UnloadAll();
             App.JalrerelApp = null;
             app.Unload();
         }

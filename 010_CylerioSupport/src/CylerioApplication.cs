@@ -337,6 +337,8 @@ namespace Cylerio.Support
                 Directory.CreateDirectory(this.LocalPath + @"\recent_files");
             if (!Directory.Exists(this.LocalPath + @"\backup_files"))
                 Directory.CreateDirectory(this.LocalPath + @"\backup_files");
+            if (!Directory.Exists(this.LocalPath + @"\Temp"))
+                Directory.CreateDirectory(this.LocalPath + @"\Temp");
 
             //-> Log
             try
