@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading;
-using NETXPF.IO;
 using System.Diagnostics;
 using Jalrerel.PluginSDK.Testing;
 using Jalrerel.PluginSDK;
