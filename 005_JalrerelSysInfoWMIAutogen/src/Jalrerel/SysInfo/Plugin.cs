@@ -1,5 +1,4 @@
 using Jalrerel.PluginSDK;
-using Jalrerel.PluginSDK.Collections;
 using Jalrerel.SysInfo.WMI;
 using System.Diagnostics;
 using Microsoft.VisualBasic.Devices;

@@ -413,7 +413,8 @@ namespace Jalrerel.SysInfo.WMI
                 }
                 catch (Exception ex)
                 {
-                    Plugin.Application.WriteLog(this.className + " error = " + ex.ToString());
+                    if (Plugin.Application != null)
+                        Plugin.Application.WriteLog(this.className + " error = " + ex.ToString());
                 }
                 if (moc != null)
                 {
@@ -435,7 +436,8 @@ namespace Jalrerel.SysInfo.WMI
                     }
                     catch (Exception ex)
                     {
-                        Plugin.Application.WriteLog(this.className + " error = " + ex.ToString());
+                        if (Plugin.Application != null)
+                            Plugin.Application.WriteLog(this.className + " error = " + ex.ToString());
                         this.instanceArray = new WMIInstance[0];
                         return;
                     }
@@ -479,7 +481,8 @@ namespace Jalrerel.SysInfo.WMI
                     }
                     catch (Exception ex)
                     {
-                        Plugin.Application.WriteLog("CRITICAL! " + this.className + " error = " + ex.ToString());
+                        if (Plugin.Application != null)
+                            Plugin.Application.WriteLog("CRITICAL! " + this.className + " error = " + ex.ToString());
                         this.instanceArray = new WMIInstance[0];
                         return;
                     }
