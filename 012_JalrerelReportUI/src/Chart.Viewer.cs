@@ -3,7 +3,7 @@ using System.Windows.Documents;
 using Jalrerel.PluginSDK.DataModel;
 using Jalrerel.ReportUI.Charts;
 
-using Jalrerel.SDK.Benchmark;
+using static Jalrerel.SDK.Benchmark;
 
 using WF = System.Windows.Forms;
 using System;
@@ -16,7 +16,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Controls;
 
 using Jalrerel.SDK;
-using Jalrerel.SDK.Native;
 using System.IO;
 
 namespace Jalrerel.ReportUI

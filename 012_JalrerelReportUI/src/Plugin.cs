@@ -1,5 +1,6 @@
 using System;
 using Jalrerel.PluginSDK;
+using Batch = Jalrerel.PluginSDK.Batch;
 
 namespace Jalrerel.ReportUI
 {

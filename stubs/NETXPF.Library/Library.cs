@@ -94,9 +94,12 @@ namespace NETXPF.Library
             public string PropertyName { get; set; }
             public bool Reversed { get; set; }
 
+            /// <summary>The index arguments where the property is an indexer ("Item").</summary>
+            public object[] PropertyIndexers { get; set; }
+
             public int Compare(T x, T y)
             {
-                int r = Comparer.Default.Compare(Value(x, PropertyName), Value(y, PropertyName));
+                int r = Comparer.Default.Compare(Value(x, PropertyName, PropertyIndexers), Value(y, PropertyName, PropertyIndexers));
                 return Reversed ? -r : r;
             }
 
@@ -106,9 +109,9 @@ namespace NETXPF.Library
             }
         }
 
-        internal static object Value(object o, string property)
+        internal static object Value(object o, string property, object[] indexers = null)
         {
-            return o == null ? null : o.GetType().GetProperty(property).GetValue(o, null);
+            return o == null ? null : o.GetType().GetProperty(property).GetValue(o, indexers);
         }
 
         /// <summary>A sorted copy; a null comparer keeps the order.</summary>

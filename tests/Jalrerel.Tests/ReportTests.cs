@@ -94,6 +94,24 @@ namespace Jalrerel.Tests
         }
 
         [Fact]
+        public void SavingTheCurrentSystemGivesTheFileItsOwnIdentity()
+        {
+            // What File > Save Results and the SaveBaseline batch call do.
+            var app = new TestApplication();
+            PublicData data = DataWithTwoSystems(app);
+            string guid = data.CurrentBaseline.GUID;
+            string file = Path.Combine(app.LocalPath, "My PC.xml");
+
+            BaselineLoader.SaveCurrentBaseline(app, file);
+
+            Baseline saved = BaselineLoader.LoadBaseline(File.OpenRead(file));
+            Assert.Equal("My PC", saved.Name);
+            Assert.NotEqual(guid, saved.GUID);
+            Assert.Equal(guid, data.CurrentBaseline.GUID);
+            Assert.Equal("Current", data.CurrentBaseline.Name);
+        }
+
+        [Fact]
         public void SecurityAuditReachesAVerdict()
         {
             var audit = new SecurityAudit();

@@ -1,5 +1,6 @@
 <?xml version="1.0" encoding="utf-8"?>
-<!-- Overview page: every system of the report with its benchmark results and system grades. -->
+<!-- Overview page: every system of the report with its benchmark results and system grades, and
+     the graphs that the ReportUI plug-in saves beside it. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
   <xsl:output method="html" encoding="utf-8" indent="yes"/>
   <xsl:template match="/Report">
@@ -39,6 +40,13 @@
             </tr>
           </xsl:for-each>
         </table>
+        <h2>Graphs</h2>
+        <xsl:for-each select="$columns[ID &lt; 10]">
+          <img src="Result{ID}.png" alt="{Header}"/>
+        </xsl:for-each>
+        <xsl:for-each select="SystemGrades/SystemGradeCalculation[BaselineGUID = /Report/Baselines/Baseline[1]/GUID]">
+          <img src="Grade{position()}.png" alt="{GradeName}"/>
+        </xsl:for-each>
       </body>
     </html>
   </xsl:template>

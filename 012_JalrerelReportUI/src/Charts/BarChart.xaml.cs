@@ -6,7 +6,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 
-using System.Collections.ObjectModel;
 using NETXPF.Library;
 using System.Reflection;
 

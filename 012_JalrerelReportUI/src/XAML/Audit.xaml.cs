@@ -175,7 +175,7 @@ namespace Jalrerel.ReportUI.XAML
 
         #region Event Handlers
 
-        private void listDesc_KeyDown(object sender, KeyEventArgs e)
+        private void listDesc_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
         }
 

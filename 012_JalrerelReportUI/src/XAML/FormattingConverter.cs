@@ -2,7 +2,6 @@ using System;
 using System.Windows.Data;
 using Jalrerel.PluginSDK;
 using NETXPF.Library;
-using NETXPF.WPF.Controls;
 
 namespace Jalrerel.ReportUI.XAML
 {

@@ -4,7 +4,6 @@ namespace Jalrerel.ReportUI.XAML {
 
     using static NETXPF.Library.SortUtils;
 
-    using Plugin;
     using Jalrerel.PluginSDK.DataModel;
 
     public partial class Overview {

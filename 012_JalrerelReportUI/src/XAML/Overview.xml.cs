@@ -18,7 +18,6 @@ namespace Jalrerel.ReportUI.XAML {
 
     using static NETXPF.Library.SortUtils;
 
-    using Plugin;
     using Jalrerel.PluginSDK.DataModel;
     /// <summary>
     /// Interaction logic for Overview.xaml
