@@ -79,6 +79,18 @@ namespace Jalrerel.NorleTro
             wndAdvanced.Show();
         }
 
+        private static readonly Random tipRandom = new Random();
+
+        /// <summary>
+        /// One of the running group's tips (Tips\&lt;ID&gt;.txt), for the progress window.
+        /// </summary>
+        private static object GroupInfoTip(object sender, TestGroup group)
+        {
+            if (group == null || group.InfoTips == null || group.InfoTips.Length == 0)
+                return null;
+            return group.InfoTips[tipRandom.Next(group.InfoTips.Length)];
+        }
+
         private void jalrerelSched_Execute(object sender, EventArgs e)
         {
             // This runs no tests. It sends GenerateSampleScript through the batch path that
@@ -89,6 +101,7 @@ namespace Jalrerel.NorleTro
         private void jalrerelAll_Execute(object sender, EventArgs e)
         {
             TestDispatcher test = new TestDispatcher(app, TestGroups.Groups.Values);
+            test.GenerateInfoTip += GroupInfoTip;
 
             ProgressWindow win = new ProgressWindow(test);
 
@@ -106,6 +119,7 @@ namespace Jalrerel.NorleTro
             TestGroup tg = (TestGroup)cmd.Tag;
             TestDispatcher test = new TestDispatcher(app,
                 new List<TestGroup>(new TestGroup[] { tg }));
+            test.GenerateInfoTip += GroupInfoTip;
 
             ProgressWindow win = new ProgressWindow(test);
 
@@ -165,6 +179,7 @@ namespace Jalrerel.NorleTro
                 string[] ids = obj.Param("IDList").Split(',');
 
                 TestDispatcher test = new TestDispatcher(app, new List<TestGroup>());
+                test.GenerateInfoTip += GroupInfoTip;
 
                 // Add each test id to the test dispatcher.
                 foreach (string id in ids)

@@ -4,7 +4,6 @@ using System.Windows;
 using Jalrerel.PluginSDK;
 using Jalrerel.PluginSDK.Testing;
 using Jalrerel.PluginSDK.DataModel;
-using Jalrerel.PluginSDK.Configuration;
 
 namespace Jalrerel.NorleTro
 {

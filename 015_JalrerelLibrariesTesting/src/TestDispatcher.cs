@@ -33,6 +33,7 @@ namespace Jalrerel.Libraries.Testing {
 			// Read from Settings on every access. The pass loop re-evaluates it each iteration, so
 			// changing Settings during a run changes the number of passes.
 			get { return (int)TestSetting.FindNumericSetting(Settings, TestSetting.NumberOfPasses.Name, TestSetting.NumberOfPasses.Value); }
+			set { SetSetting(TestSetting.NumberOfPasses.Name, value); }
 		}
 
 		/// <summary>
@@ -40,6 +41,22 @@ namespace Jalrerel.Libraries.Testing {
 		/// </summary>
 		public int TestDuration {
 			get { return (int)TestSetting.FindNumericSetting(Settings, TestSetting.TestDuration.Name, TestSetting.TestDuration.Value); }
+			set { SetSetting(TestSetting.TestDuration.Name, value); }
+		}
+
+		/// <summary>
+		/// The drive the hard drive tests use, as its letter less 'c' (0 is C:)
+		/// </summary>
+		public int HardDiskDrive {
+			get { return (int)TestSetting.FindNumericSetting(Settings, "HDD.HardDrive", "0"); }
+			set { SetSetting("HDD.HardDrive", value); }
+		}
+
+		private void SetSetting(string name, int value) {
+			TestSetting setting = TestSetting.FindSetting(Settings, name);
+			if (setting == null)
+				Settings.Add(setting = new TestSetting { Name = name });
+			setting.Value = value.ToString();
 		}
 
 		/// <summary>
@@ -629,6 +646,11 @@ namespace Jalrerel.Libraries.Testing {
 		public TestDispatcher(IJalrerelApplication app, ICollection<TestGroup> testgroups) {
 			this.testgroups = testgroups;
 			this.app = app;
+			// With an application, the tests run with the user's options (Tools > Options).
+			if (app != null) {
+				settings = new List<TestSetting> { TestSetting.TestDuration, TestSetting.NumberOfPasses, new TestSetting { Name = "HDD.HardDrive" } };
+				TestSetting.FromAppSettings(settings, app.Data);
+			}
 		}
 
 		#endregion

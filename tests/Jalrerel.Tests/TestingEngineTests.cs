@@ -115,6 +115,36 @@ namespace Jalrerel.Tests
         }
 
         [Fact]
+        public void DispatcherTakesTheUsersOptionsAndTheBatchSettingsToItsTests()
+        {
+            var app = new TestApplication();
+            app.Data = new Jalrerel.ReportDomain.PublicData(app);
+            // Tools > Options
+            app.Data.Settings.Global_TestDuration = 7000;
+            app.Data.Settings.Global_NumberOfPasses = 3;
+            app.Data.Settings.HDD_HardDrive = 1;
+            var test = new FixedTest(5) { Weight = 1 };
+            var group = new TestGroup { ID = 11, Header = "Fake" };
+            group.Group.Add(test);
+            var dispatcher = new TestDispatcher(app, new List<TestGroup> { group });
+            Assert.Equal(new[] { 7000, 3, 1 }, new[] { dispatcher.TestDuration, dispatcher.NumberOfPasses, dispatcher.HardDiskDrive });
+
+            // The batch calls SetTestDuration, SetNumberOfPasses and SetHardDiskDrive
+            dispatcher.TestDuration = 2000;
+            dispatcher.NumberOfPasses = 1;
+            dispatcher.HardDiskDrive = 'e' - 99;
+            var done = new ManualResetEvent(false);
+            dispatcher.Complete += (s, e) => done.Set();
+            dispatcher.Start();
+            Assert.True(done.WaitOne(60000));
+
+            Assert.Equal(2000, test.Interval);
+            Assert.Equal(2, TestSetting.FindNumericSetting(test.Settings, "HDD.HardDrive", "0"));
+            Assert.Equal(5, app.Data.CurrentBaseline.FindRootResult(11).Value);
+            Assert.Equal(7000, app.Data.Settings.Global_TestDuration);
+        }
+
+        [Fact]
         public void VideoTestDecodesTheEmbeddedFrames()
         {
             var test = new VideoTest { Interval = 200 };

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -13,7 +12,7 @@ using System.Collections.Generic;
 using Jalrerel.PluginSDK;
 using Jalrerel.PluginSDK.Testing;
 using Jalrerel.PluginSDK.DataModel;
-using Jalrerel.PluginSDK.General;
+using Jalrerel.Libraries.Testing;
 
 using NETXPF.Library;
 

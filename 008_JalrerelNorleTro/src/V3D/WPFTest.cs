@@ -169,7 +169,7 @@ namespace Jalrerel.NorleTro.V3D
         public void InitScene(VideoWindow window)
         {
             // M11 and M22 are device scale factors, 1.0 at 96 DPI and 1.25 at 120 DPI.
-            Matrix m = PresentationSource.FromVisual(Plugin.Application.Window.ClientAreaControl).CompositionTarget.TransformToDevice;
+            Matrix m = PresentationSource.FromVisual((Visual)Plugin.Application.Window.ClientAreaControl).CompositionTarget.TransformToDevice;
             double dpiX = m.M11;
             double dpiY = m.M22;
 
