@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 using System.Windows;
@@ -70,6 +69,7 @@ namespace Jalrerel.SysMonitor
                 {
                     PropertyChanged(this, new PropertyChangedEventArgs("CPUUsage"));
                     PropertyChanged(this, new PropertyChangedEventArgs("CPUUsageHeight"));
+                    PropertyChanged(this, new PropertyChangedEventArgs("CPUUsageText"));
                 }
             }
         }
@@ -84,6 +84,7 @@ namespace Jalrerel.SysMonitor
                 {
                     PropertyChanged(this, new PropertyChangedEventArgs("RAMUsage"));
                     PropertyChanged(this, new PropertyChangedEventArgs("RAMUsageHeight"));
+                    PropertyChanged(this, new PropertyChangedEventArgs("RAMUsageText"));
                 }
             }
         }
