@@ -74,7 +74,7 @@ namespace Jalrerel.NorleTro
 
         void cmdAdvanced_Execute(object sender, EventArgs e)
         {
-            MainWindow wndAdvanced = new MainWindow();
+            Advanced.MainWindow wndAdvanced = new Advanced.MainWindow();
            
             wndAdvanced.Show();
         }

@@ -157,6 +157,16 @@ namespace Jalrerel.Tests
         }
 
         [Fact]
+        public void CpuMathTestGivesAFinitePositiveResult()
+        {
+            var test = new MathTest { Interval = 1 };
+            test.Reset();
+            test.Run(null);
+            Assert.Empty(test.Errors);
+            Assert.True(test.Result > 0 && !double.IsInfinity(test.Result));
+        }
+
+        [Fact]
         public void PICalcGivesPi()
         {
             var calc = new PICalc(1000);

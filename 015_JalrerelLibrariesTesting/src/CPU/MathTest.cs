@@ -189,7 +189,7 @@ namespace Jalrerel.Libraries.Testing.CPU
                     E1[0] = (E1[0] + E1[1] + E1[2] - E1[3]) * T;
                     E1[1] = (E1[0] + E1[1] - E1[2] + E1[3]) * T;
                     E1[2] = (E1[0] + E1[1] + E1[2] - E1[3]) * T;
-                    E1[3] = (-E1[0] + E1[1] + E1[2] + E1[3]) / T2;
+                    E1[3] = (-E1[0] + E1[1] + E1[2] + E1[3]) / T3;
                 }
                 // Module 10: Integer Arithmetic
                 j = 2;
