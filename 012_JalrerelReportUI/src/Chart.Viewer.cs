@@ -117,7 +117,11 @@ namespace Jalrerel.ReportUI
         // gives an 600x450 bitmap. The first argument is the pixel width and takes the value read
         // from ActualWidth, so each dimension keeps its own axis.
         RenderTargetBitmap bmp = new RenderTargetBitmap(height * 144 / 96, width * 144 / 96, 144, 144, PixelFormats.Pbgra32);
-        bmp.Render(cChartContainer);
+        // Drawn through a brush at 0,0: Render alone draws the container at its offset in the window.
+        DrawingVisual visual = new DrawingVisual();
+        using (DrawingContext dc = visual.RenderOpen())
+          dc.DrawRectangle(new VisualBrush(cChartContainer), null, new Rect(0, 0, height, width));
+        bmp.Render(visual);
 
         // get the image format from the file name
         String fileName = dialog.FileName;

@@ -72,6 +72,9 @@ namespace Jalrerel.ReportUI
 
         private void RefreshViewers()
         {
+            // A system deleted from the library gives way to the current system, as in the Overview.
+            if (selected != null && !Plugin.Application.Data.BaselineLibrary.ContainsKey(selected.System.GUID))
+                SelectSystem(Plugin.Application.Data.CurrentBaseline.GUID);
             foreach (IReportViewer viewer in Viewers())
                 viewer.Refresh(Plugin.Application.Data.CurrentReport);
         }
@@ -161,6 +164,8 @@ namespace Jalrerel.ReportUI
             try
             {
                 string file = Plugin.Application.LocalPath + "\\Temp\\" + ((TabItem)cTabs.Items[tab]).Header + extension;
+                if (tab == 0 && extension == ".html")
+                    BuildGraphs(Path.GetDirectoryName(file));
                 ReportBuilder.BuildReport(Plugin.Application, report, sheets[tab], file);
                 using (System.Diagnostics.Process p = NETXPF.Library.ProcessLaunch.Start(file)) { }
             }
