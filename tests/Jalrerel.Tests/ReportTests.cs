@@ -1,9 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using Jalrerel.Libraries.Security;
+using Jalrerel.PluginSDK.Diagnostics;
 using Jalrerel.PluginSDK.DataModel;
 using Jalrerel.ReportDomain;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Jalrerel.Tests
@@ -112,22 +113,44 @@ namespace Jalrerel.Tests
         }
 
         [Fact]
-        public void SecurityAuditReachesAVerdict()
+        public void SecurityAuditScoresTheFirewallUacAndUpdateSettings()
         {
-            var audit = new SecurityAudit();
-            audit.Execute(audit);
-            Assert.Equal(4, audit.SubTests.Count);
-            Assert.All(audit.SubTests, t => Assert.True(t.DidRun));
-            // Where the required firewall check cannot be made, the audit fails; else it scores.
-            if (audit.SubTests[0].ExecuteResult.Succeeded)
-                Assert.True(audit.ExecuteResult.Succeeded);
-            else
-                Assert.Equal("At least one required test failed to run.", audit.ExecuteResult.ErrorMessage);
+            // Under Mono, HKLM is a registry kept in files; on Windows this would change the machine's settings.
+            if (Type.GetType("Mono.Runtime") == null)
+                return;
+            SDK.License.Activate("TRIAL");
+
+            AuditTest audit = SecurityAudit(1, 4);
+            Assert.True(audit.ExecuteResult.Succeeded);
+            Assert.Equal(new[] { 30.0, 30.0 }, new[] { audit.ExecuteResult.Score, audit.MaxScore });
+            // The antivirus check (WMI) fails under Mono and counts for nothing.
+            Assert.False(audit.SubTests[3].ExecuteResult.Succeeded);
+
+            audit = SecurityAudit(0, 3);
+            Assert.Equal(new[] { 10.0, 30.0 }, new[] { audit.ExecuteResult.Score, audit.MaxScore });
+            Assert.Equal(new[] { "The firewall is off.", "User account control is on.", "Automatic updates are off." },
+                audit.SubTests.Take(3).Select(t => t.ExecuteResult.ResultDetails));
 
             var b = new Baseline();
             audit.CopyResults(b);
             Assert.Equal(5, b.AuditResults.Count);
             Assert.Equal("Security", b.AuditResults[1].ParentKey);
+        }
+
+        private static AuditTest SecurityAudit(int enableFirewall, int auOptions)
+        {
+            SetMachineValue(@"SYSTEM\CurrentControlSet\Services\SharedAccess\Parameters\FirewallPolicy\StandardProfile", "EnableFirewall", enableFirewall);
+            SetMachineValue(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Policies\System", "EnableLUA", 1);
+            SetMachineValue(@"SOFTWARE\Microsoft\Windows\CurrentVersion\WindowsUpdate\Auto Update", "AUOptions", auOptions);
+            AuditTest audit = SDK.Audit.GetAuditTest(SDK.AuditTestType.Security);
+            audit.Execute(audit);
+            return audit;
+        }
+
+        private static void SetMachineValue(string key, string name, int value)
+        {
+            using (RegistryKey k = Registry.LocalMachine.CreateSubKey(key))
+                k.SetValue(name, value);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Jalrerel.Libraries.Security
     /// Audits this machine's security settings: firewall, user account control, automatic updates
     /// and antivirus. A check that cannot be made fails with its error.
     /// </summary>
-    public class SecurityAudit : AuditTest
+    internal class SecurityAudit : AuditTest
     {
         public SecurityAudit()
         {
@@ -27,7 +27,7 @@ namespace Jalrerel.Libraries.Security
                 "User account control is on.", "User account control is off."));
             SubTests.Add(Check("Security.Updates", "Automatic Updates", false,
                 "Automatic updates install security fixes.",
-                () => RegistryValue(@"SOFTWARE\Microsoft\Windows\CurrentVersion\WindowsUpdate\Auto Update", "AUOptions") > 1,
+                () => RegistryValue(@"SOFTWARE\Microsoft\Windows\CurrentVersion\WindowsUpdate\Auto Update", "AUOptions") == 4,
                 "Updates are installed automatically.", "Automatic updates are off."));
             SubTests.Add(Check("Security.Antivirus", "Antivirus", false,
                 "An antivirus program guards against malicious software.",

@@ -9,7 +9,7 @@ namespace Jalrerel.Libraries.Sound
     /// Audits this machine's sound devices: playback and recording. A check that cannot be made
     /// fails with its error.
     /// </summary>
-    public class Audit : AuditTest
+    internal class Audit : AuditTest
     {
         [DllImport("winmm.dll")]
         private static extern uint waveOutGetNumDevs();
