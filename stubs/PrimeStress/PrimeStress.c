@@ -16,6 +16,8 @@ typedef void (__stdcall *OutputCallback)(int threadNum, BSTR output);
 
 #define LIMIT 2000000
 #define PRIMES_BELOW_LIMIT 148933
+/* A pass takes some 13 ms: a worker reports about once a second. */
+#define PASSES_PER_REPORT 80
 
 static OutputCallback output;
 static volatile LONG stopRequested;
@@ -36,11 +38,11 @@ static long countPrimes(unsigned char *composite)
     long i, j, count = 0;
     memset(composite, 0, LIMIT);
     for (i = 2; i < LIMIT; i++) {
+        if ((i & 0xFFF) == 0 && stopRequested)
+            return -1;
         if (composite[i])
             continue;
         count++;
-        if ((i & 0xFFF) == 0 && stopRequested)
-            return -1;
         for (j = i * 2; j < LIMIT; j += i)
             composite[j] = 1;
     }
@@ -66,6 +68,8 @@ static DWORD WINAPI worker(LPVOID param)
             report(number, text);
             break;
         }
+        if (pass % PASSES_PER_REPORT != 0)
+            continue;
         sprintf(text, "Pass %ld completed, %ld primes, no errors.\r\n", pass, count);
         report(number, text);
     }
