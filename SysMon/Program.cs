@@ -6,7 +6,7 @@ namespace Jalrerel.SysMon
 {
     /// <summary>
     /// The SysMon agent: logs snapshots of this machine where the settings say, a new log each
-    /// hour, until it is ended (the system monitor ends it by its process name).
+    /// minute, until it is ended (the system monitor ends it by its process name).
     /// </summary>
     static class Program
     {
@@ -18,7 +18,7 @@ namespace Jalrerel.SysMon
             monitor.SnapshotChanged += (s, e) =>
             {
                 DateTime now = monitor.CurrentSnapshot.TimeStamp;
-                if (now.Date != log.Date || now.Hour != log.Hour)
+                if (now.Date != log.Date || now.Hour != log.Hour || now.Minute != log.Minute)
                     log = now;
                 LogBrowser.WriteSnapshot(settings.LogPath, log, monitor.CurrentSnapshot);
             };

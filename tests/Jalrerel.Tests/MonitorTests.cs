@@ -32,7 +32,8 @@ namespace Jalrerel.Tests
             Assert.True((double)self.Properties["CPU"] > 0);
             Assert.InRange((double)self.Properties["RAM"], 0.001, ram);
             Assert.Equal(Process.GetCurrentProcess().StartTime, self.Properties["StartDate"]);
-            Assert.Null(snapshot.Get(EntityType.Global, 1, "CPU"));
+            // The view's empty snapshot (a log or hour selected) saves 0% totals.
+            Assert.Equal(0.0, new Snapshot().Get(EntityType.Global, 0, "CPU"));
         }
 
         [Fact]
@@ -96,10 +97,12 @@ namespace Jalrerel.Tests
             File.WriteAllText(settings, "<SysMonSettings><LogPath>" + logs + "</LogPath><LogInterval>1</LogInterval></SysMonSettings>");
             bool mono = Type.GetType("Mono.Runtime") != null;
             string agent = Path.Combine(folder, "SysMon.exe");
+            // A new log starts each minute: the first log that holds two snapshots.
+            Func<Log> logged = () => LogBrowser.GetLogs(logs).Select(l => LogBrowser.LoadSnapshots(logs, l.TimeStamp)).FirstOrDefault(l => l.Snapshots.Count >= 2);
             Process process = Process.Start(new ProcessStartInfo(mono ? "mono" : agent, mono ? "\"" + agent + "\"" : "") { UseShellExecute = false });
             try
             {
-                for (int i = 0; i < 100 && (LogBrowser.GetLogs(logs).Count == 0 || LogBrowser.LoadSnapshots(logs, LogBrowser.GetLogs(logs)[0].TimeStamp).Snapshots.Count < 2); i++)
+                for (int i = 0; i < 100 && logged() == null; i++)
                     Thread.Sleep(200);
             }
             finally
@@ -109,8 +112,8 @@ namespace Jalrerel.Tests
                 File.Delete(settings);
             }
 
-            Log log = LogBrowser.LoadSnapshots(logs, LogBrowser.GetLogs(logs).Single().TimeStamp);
-            Assert.True(log.Snapshots.Count >= 2);
+            Log log = logged();
+            Assert.NotNull(log);
             Assert.NotNull(log.Snapshots[1].Get(EntityType.Process, 0, "CPU"));
         }
     }

@@ -43,14 +43,15 @@ namespace Jalrerel.Monitor.Model
         public List<Observation> Observations { get; private set; }
 
         /// <summary>
-        /// The property of the index-th observation of that type, or null when there is none.
+        /// The property of the index-th observation of that type, or null when there is none. A
+        /// snapshot with no machine entity reads 0 for the machine's totals, as the window shows it.
         /// </summary>
         public object Get(EntityType type, int index, string property)
         {
             foreach (Observation o in Observations)
                 if (o.Type == type && index-- == 0)
                     return o.Properties.ContainsKey(property) ? o.Properties[property] : null;
-            return null;
+            return type == EntityType.Global ? (object)0.0 : null;
         }
     }
 
