@@ -159,7 +159,7 @@ namespace Jalrerel.Tests
         [Fact]
         public void CpuMathTestGivesAFinitePositiveResult()
         {
-            var test = new MathTest { Interval = 1 };
+            var test = new MathTest { Interval = 1000, NumThreads = 1 };
             test.Reset();
             test.Run(null);
             Assert.Empty(test.Errors);
