@@ -111,7 +111,7 @@ namespace Cylerio.Support
                         WriteLog(e.Error.ToString());
                     }
                 };
-            w.DownloadStringAsync(new Uri("http://cylerio.com/files/" + ProductNamespace + "/CurrentVersion.xml"), verboseNotification);
+            w.DownloadStringAsync(new Uri("https://cylerio.com/files/" + ProductNamespace + "/CurrentVersion.xml"), verboseNotification);
         }
 
         public void BackgroundCheckUpdates()
