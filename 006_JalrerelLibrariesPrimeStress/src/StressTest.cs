@@ -153,14 +153,25 @@ namespace Jalrerel.Libraries.PrimeStress
         {
             if (!dllHandle.Equals(IntPtr.Zero))
             {
+                // Running workers execute the library's code, so they are stopped and awaited
+                // before it is released.
+                StopTest();
+                while (WorkerThreadsActive > 0)
+                    System.Threading.Thread.Sleep(10);
                 // The library is released before its file is deleted, because a loaded module's
                 // file cannot be removed.
                 FreeLibrary(dllHandle);
 
                 string exePath = GetDLLPath();
-                File.Delete(exePath);
-                // Only the directory is removed, which succeeds just when it holds no other files.
-                Directory.Delete(Path.GetDirectoryName(exePath));
+                try
+                {
+                    File.Delete(exePath);
+                    // Only the directory is removed, which succeeds just when it holds no other files.
+                    Directory.Delete(Path.GetDirectoryName(exePath));
+                }
+                // Another process of the same build may still have the library loaded.
+                catch (IOException) { }
+                catch (UnauthorizedAccessException) { }
 
                 dllHandle = IntPtr.Zero;
             }
@@ -209,9 +220,10 @@ namespace Jalrerel.Libraries.PrimeStress
 
             // Output may be raised on native worker threads, so subscribers run off the caller's
             // thread.
-            if (Output != null)
+            OutputEvent output = Output;
+            if (output != null)
             {
-                Output(threadNum, outputString);
+                output(threadNum, outputString);
             }
         }
 
