@@ -102,6 +102,7 @@ namespace Jalrerel.NorleTro
             // Delegates compare equal by target and method, so a new instance still removes the
             // handler that is pending.
             ContentRendered -= new EventHandler(VideoWindow_ContentRendered);
+            CompositionTarget.Rendering -= new EventHandler(CompositionTarget_Rendering);
             updateTimer.IsEnabled = false;
 
             base.OnClosing(e);

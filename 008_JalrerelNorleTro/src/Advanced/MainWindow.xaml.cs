@@ -266,13 +266,13 @@ namespace Jalrerel.NorleTro.Advanced
                 // This adds a new LineGraph, which the next SelectGroup removes.
                 plotter.AddLineGraph(graphSource, Colors.Crimson, 3, selectedGroup.SeriesTitle + " (" + selectedGroup.Unit + ")");
             }
-            else if (app.Data.CurrentBaseline.FindResult(SelectedGroup.ID).Results.Count > 1)
+            else if (app.Data.CurrentBaseline.FindResult(SelectedGroup.ID).Results.Count > 0)
             {
                 cLabelPanel.Visibility = Visibility.Visible;
                 cGraphPanel.Visibility = Visibility.Hidden;
 
                 // A group without factors shows its root result as one score, rounded to 4
-                // significant digits.
+                // significant digits, the zero default of a group not yet run among them.
                 cBigScoreLabel.Content = "Score: " + Format.FormatSigDigits(app.Data.CurrentBaseline.FindRootResult(SelectedGroup.ID).Value, 4) + " " + app.Data.CurrentBaseline.FindRootResult(SelectedGroup.ID).Unit;
             }
         }

@@ -79,8 +79,8 @@ namespace Jalrerel.NorleTro.V2D
 
             // Image Overlay for the video.
             scn2d = new Scene2D();
-            scn2d.Width = window.rootCanvas.ActualWidth;
-            scn2d.Height = window.rootCanvas.ActualHeight;
+            scn2d.Width = window.rootCanvas.Width;
+            scn2d.Height = window.rootCanvas.Height;
             // insert at 0 index..
             window.rootCanvas.Children.Insert(0, scn2d);
 

@@ -183,8 +183,8 @@ namespace Jalrerel.NorleTro.V3D
             Viewport3D viewport = new Viewport3D()
             {
                 ClipToBounds = false,
-                Width = window.rootCanvas.ActualWidth,
-                Height = window.rootCanvas.ActualHeight,
+                Width = window.rootCanvas.Width,
+                Height = window.rootCanvas.Height,
                 IsHitTestVisible = false
             };
             viewport.SetValue(RenderOptions.EdgeModeProperty, EdgeMode.Aliased);

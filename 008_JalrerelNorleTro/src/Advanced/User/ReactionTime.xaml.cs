@@ -40,7 +40,7 @@ namespace Jalrerel.NorleTro.Advanced.User
         {
             // tickStart stays 0 until the screen turns white. A click before that closes the
             // window without setting Test.Counter.
-            if (tickStart > 0)
+            if (tickStart != 0)
             {
                 // A fixed 20 ms is taken off the measured delay. A click 270 ms after the flash
                 // scores 250.
