@@ -217,13 +217,14 @@ namespace Jalrerel.PluginSDK
 
 
         /// <summary>
-        /// The toggle comes before the handlers run, so they read the new Checked value. It writes
-        /// the field, so no PropertyChanged is raised for it. Radio commands are not toggled here.
+        /// The toggle comes before the handlers run, so they read the new Checked value. It goes
+        /// through the property, so PropertyChanged is raised for it. Radio commands are not
+        /// toggled here.
         /// </summary>
         public void DoExecute()
         {
             if (IsCheckBox)
-                isChecked = !isChecked;
+                Checked = !Checked;
             if (executeEvent != null)
                 executeEvent(this, EventArgs.Empty);
         }

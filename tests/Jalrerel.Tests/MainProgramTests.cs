@@ -28,6 +28,15 @@ namespace Jalrerel.Tests
             Assert.NotNull(AppCommands.ViewMenu.Find("viewToolbar"));
             Assert.True(AppCommands.ViewMenu.Find("viewStatusBar").IsCheckBox);
 
+            // View > Toolbar flips its check and tells the menu item bound to it.
+            IJalrerelCommand toolbar = AppCommands.ViewMenu.Find("viewToolbar");
+            string changed = null;
+            ((System.ComponentModel.INotifyPropertyChanged)toolbar).PropertyChanged += (s, e) => changed = e.PropertyName;
+            bool before = toolbar.Checked;
+            toolbar.DoExecute();
+            Assert.Equal(!before, toolbar.Checked);
+            Assert.Equal("Checked", changed);
+
             // The Advanced plug-in inserts its commands at index 2 of the Tools menu.
             Assert.True(AppCommands.ToolsMenu.Commands.Count >= 2);
             // Every toolbar command needs an image.
