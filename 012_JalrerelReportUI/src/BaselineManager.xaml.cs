@@ -72,9 +72,13 @@ namespace Jalrerel.ReportUI
             cList.ItemsSource =
                 SortUtils.SortedArray(list, new SortUtils.PropertyComparer<BaselineItem> {Reversed = true, PropertyName = "DateStamp"});
             // TrueForAll returns true for an empty list, so an empty library shows Select All
-            // ticked. Setting IsChecked here raises the Checked or Unchecked handler, which
-            // rewrites ShowInReport for every listed item and saves.
+            // ticked. The handlers are detached while IsChecked follows the list, so only the
+            // user's own tick rewrites ShowInReport for every listed item.
+            cSelectAll.Checked -= cSelectAll_Checked;
+            cSelectAll.Unchecked -= cSelectAll_Unchecked;
             cSelectAll.IsChecked = list.TrueForAll(IsSelectedBaseline);
+            cSelectAll.Checked += cSelectAll_Checked;
+            cSelectAll.Unchecked += cSelectAll_Unchecked;
         }
 
         private void cmClose_Click(object sender, RoutedEventArgs e)
@@ -111,11 +115,9 @@ namespace Jalrerel.ReportUI
                 {
                     Plugin.Application.WriteLog("Add baseline to library - " + file);
 
-                    var xmlfile = File.OpenRead(file);
-
-                    var sys = BaselineLoader.LoadBaseline(xmlfile);
-
-                    xmlfile.Close();
+                    Baseline sys;
+                    using (var xmlfile = File.OpenRead(file))
+                        sys = BaselineLoader.LoadBaseline(xmlfile);
 
                     // A file whose GUID is already in the library is skipped silently; the
                     // existing entry is not replaced.

@@ -132,10 +132,9 @@ namespace Jalrerel.ReportUI
         BitmapEncoder encoder = null;
         if (extension == ".gif") { encoder = new GifBitmapEncoder(); }
         else if (extension == ".png") { encoder = new PngBitmapEncoder(); }
-        else if (extension == ".jpg") { encoder = new JpegBitmapEncoder() { QualityLevel = 96 }; }
         else if (extension == ".bmp") { encoder = new BmpBitmapEncoder(); }
-        // The encoder is chosen only for .gif, .png, .jpg and .bmp; any other extension leaves it
-        // null here.
+        // .jpg, and any other extension such as .jpeg, gets the dialog's default type, JPEG.
+        else { encoder = new JpegBitmapEncoder() { QualityLevel = 96 }; }
         encoder.Frames.Add(BitmapFrame.Create(bmp));
 
         // save the file

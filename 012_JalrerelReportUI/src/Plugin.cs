@@ -377,15 +377,15 @@ namespace Jalrerel.ReportUI
             {
                 ProgressWindow pw = new ProgressWindow();
                 pw.Show();
-                // Only IOException is caught, so any other failure escapes with the progress
-                // window still open.
+                // Any failure, such as a folder without write permission, closes the progress
+                // window and is shown.
                 try
                 {
                     Jalrerel.ReportDomain.BaselineLoader.SaveCurrentBaseline(app, dialog.FileName);
                     pw.Close();
                     app.Notify("The results were successfully saved to '" + System.IO.Path.GetFileName(dialog.FileName) + "'.");
                 }
-                catch (System.IO.IOException ex)
+                catch (Exception ex)
                 {
                     pw.Close();
                     app.Notify("Sorry, the results could not be saved: " + ex.Message);
@@ -466,10 +466,8 @@ namespace Jalrerel.ReportUI
                 string savePath = obj.Param("Path");
                 Jalrerel.PluginSDK.DataModel.Report r = new Jalrerel.PluginSDK.DataModel.Report();
                 r.Baselines.Add(app.Data.CurrentBaseline);
-                // The stream is not closed if SaveReport throws.
-                System.IO.FileStream fs = System.IO.File.Create(savePath);
-                Jalrerel.ReportDomain.ReportBuilder.SaveReport(fs, r);
-                fs.Close();
+                using (System.IO.FileStream fs = System.IO.File.Create(savePath))
+                    Jalrerel.ReportDomain.ReportBuilder.SaveReport(fs, r);
             }
 
         }

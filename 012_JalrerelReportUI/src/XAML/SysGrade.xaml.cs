@@ -164,9 +164,8 @@ namespace Jalrerel.ReportUI.XAML
                     }
                 }
 
-                // The four header cells are always present, so this count is above 1 even when no
-                // grade row was added and the grid is still made visible.
-                if (grade.Children.Count > 1)
+                // The grid is shown only when a grade row was added below the headers.
+                if (rowCounter > 1)
                 {
                     grade.Visibility = System.Windows.Visibility.Visible;
                 }
