@@ -99,7 +99,9 @@ namespace Jalrerel.Libraries.Testing {
 				// progress reporting never stops a test.
 				try {
 					// dispatch notification without waiting for the handlers
-					ProgressChangedEvent.BeginInvoke(this, e, new AsyncCallback(this.ProgressChangeComplete), this);
+					// BeginInvoke takes a single target, so each handler is dispatched on its own.
+					foreach (EventHandler handler in ProgressChangedEvent.GetInvocationList())
+						handler.BeginInvoke(this, e, new AsyncCallback(this.ProgressChangeComplete), this);
 				} catch (System.Exception) {
 				}
 			}
@@ -475,11 +477,12 @@ namespace Jalrerel.Libraries.Testing {
 		/// </summary>
 		public void Start() {
 			this.isCompleted = false;
+			// A cancellation of an earlier run does not carry over to this one.
+			this.isCancellationPending = false;
 			// start second thread
 			Thread thread = new Thread(new ThreadStart(Run));
 			// A new thread is foreground by default, so the process stays alive until Run
-			// finishes. Start does not clear a pending cancellation, so after CancelAsync a later
-			// Start records only zeros and stores nothing.
+			// finishes.
 			thread.Start();
 		}
 

@@ -290,8 +290,9 @@ namespace Jalrerel.Libraries.Testing
             catch (Exception ex)
             {
                 // A worker's exception is logged to Errors rather than ending the process, and the
-                // other threads keep running.
-                Errors.Add(ex.ToString());
+                // other threads keep running. Workers that fail together add one at a time.
+                lock (Errors)
+                    Errors.Add(ex.ToString());
             }
         }
         /// <summary>

@@ -109,9 +109,14 @@ namespace Jalrerel.Tests
             Assert.True(dispatcher.Cancel);
             Assert.Equal("Error in Broken test: no drive", error);
 
+            // The user cancels as the group starts.
             var cancelled = new TestDispatcher(null, new List<TestGroup> { later }) { Settings = Settings(10, 1) };
-            cancelled.CancelAsync();
+            bool cancel = true;
+            cancelled.StatusChanged += (s, e) => { if (cancel) cancelled.CancelAsync(); };
             Assert.Null(Run(cancelled, new Baseline()).FindResult(10));
+            // The next start runs again and stores its result.
+            cancel = false;
+            Assert.Equal(5, Run(cancelled, new Baseline()).FindRootResult(10).Value);
         }
 
         [Fact]
@@ -144,6 +149,13 @@ namespace Jalrerel.Tests
             Assert.Equal(7000, app.Data.Settings.Global_TestDuration);
         }
 
+        /// <summary>A stream that hands out at most 100 bytes a read, as a network stream may.</summary>
+        private class TrickleStream : System.IO.MemoryStream
+        {
+            public TrickleStream(byte[] data) : base(data) { }
+            public override int Read(byte[] buffer, int offset, int count) { return base.Read(buffer, offset, Math.Min(count, 100)); }
+        }
+
         [Fact]
         public void VideoTestDecodesTheEmbeddedFrames()
         {
@@ -154,6 +166,16 @@ namespace Jalrerel.Tests
             // Four 640x480 frames count 0.3072 MP each, times 1.6.
             Assert.Equal(0, Math.Round(test.Counter / (4 * 0.3072 * 1.6), 6) % 1);
             Assert.True(test.Result > 0);
+
+            // A frame is stored whole however its stream hands it out.
+            var jpeg = new System.IO.MemoryStream();
+            using (var image = new System.Drawing.Bitmap(64, 48))
+                image.Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+            var video = new JLSVideo();
+            video.StartSession(1, 64, 48);
+            video.EncodeFrame(new TrickleStream(jpeg.ToArray()), 0);
+            using (var frame = video.GetFrameImage(0))
+                Assert.Equal(64, frame.Width);
         }
 
         [Fact]

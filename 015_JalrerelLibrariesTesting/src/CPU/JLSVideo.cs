@@ -41,11 +41,11 @@ namespace Jalrerel.Libraries.Testing.CPU
         {
             byte[] data;
             // The lock lets frames be added from several threads at once. A repeated frame number
-            // throws from Dictionary.Add. Bytes are read from the stream's current position.
+            // throws from Dictionary.Add. The bytes from the stream's current position to its end
+            // are read, however many reads that takes.
             lock (frames)
             {
-                data = new byte[frame.Length];
-                frame.Read(data, 0, data.Length);
+                data = NETXPF.Library.IOUtils.ReadFully(frame);
                 frames.Add(frameNumber, data);
             }
         }

@@ -50,7 +50,8 @@ namespace Jalrerel.Libraries.Testing.HDD
                 catch(Exception e)
                 {
 					// A failed open zeroes the shared result, so the test reports no throughput.
-					this.Counter = 0;
+					lock(this)
+					    this.Counter = 0;
                     if (Application != null) Application.WriteLog("Could not access the '" + drive.Name + "' hard drive for writing. Please report this error to Cylerio Software. Error: " + e.Message);
                     return;
                 }
@@ -58,17 +59,21 @@ namespace Jalrerel.Libraries.Testing.HDD
                 try
                 {
 			        // Only whole ReadSize blocks are written; a remainder smaller than ReadSize is
-			        // skipped.
-			        for (int pos = 0; pos < fileSize / ReadSize; pos++)
+			        // skipped. The file is closed even when a write fails.
+			        using (fs)
 			        {
-				        fs.Write(buf, 0, ReadSize);
+			            for (int pos = 0; pos < fileSize / ReadSize; pos++)
+			            {
+				            fs.Write(buf, 0, ReadSize);
+			            }
+			            fs.Flush();
 			        }
-			        fs.Flush();
-			        fs.Close();
                 }
                 catch(Exception e)
                 {
+                    // A file that was not written is not counted, and this thread writes no more.
                     if (Application != null) Application.WriteLog("Drive test failed - error: " + e.ToString());
+                    return;
                 }
 
 				// Counter is in megabytes of 1048576 bytes and is shared by all threads, hence the

@@ -127,18 +127,20 @@ namespace Jalrerel.Libraries.Testing.HDD
                     string filename = GetFileName(threads[j]);
                     try
                     {
-                        FileStream fs = File.Create(filename, 8192, FileOptions.WriteThrough);
-                        //pre-allocate and write test file
-                        for (int i = 0; i < FileSize / ReadSize; i++)
+                        // The file is closed even when a write fails.
+                        using (FileStream fs = File.Create(filename, 8192, FileOptions.WriteThrough))
                         {
-                            fs.Write(data, 0, ReadSize);
-                            if (op != null)
-                                if (op.Cancel)
-                                    break;
+                            //pre-allocate and write test file
+                            for (int i = 0; i < FileSize / ReadSize; i++)
+                            {
+                                fs.Write(data, 0, ReadSize);
+                                if (op != null)
+                                    if (op.Cancel)
+                                        break;
+                            }
+                            //ok, file written.
+                            fs.Flush();
                         }
-                        //ok, file written.
-                        fs.Flush();
-                        fs.Close();
                         //write things back to disk before letting the tests start
                         Thread.Sleep(50);
                         GC.WaitForPendingFinalizers();
