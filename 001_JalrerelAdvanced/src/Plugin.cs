@@ -69,7 +69,9 @@ namespace Jalrerel.Advanced
 
       // A program name stays in the list from a successful start until its waiting thread sees it
       // exit, so only one instance is launched at a time.
-      bool bConfirm = !openProcesses.Contains(exeFile);
+      bool bConfirm;
+      lock (openProcesses)
+        bConfirm = !openProcesses.Contains(exeFile);
       if (!bConfirm)
       {
         app.Notify("This feature is already active. Please switch to it from the taskbar or by pressing Alt+Tab.");
@@ -94,8 +96,10 @@ namespace Jalrerel.Advanced
         Process started = Process.Start(psi);
         if (started != null)
         {
-          openProcesses.Add(exeFile);
-          Thread t = new Thread(AsyncWaitForProcess);
+          lock (openProcesses)
+            openProcesses.Add(exeFile);
+          // A background thread, so the main program can end while the program still runs.
+          Thread t = new Thread(AsyncWaitForProcess) { IsBackground = true };
           t.Start(new KeyValuePair<String, Process>(exeFile, started));
         }
       }
@@ -116,7 +120,8 @@ namespace Jalrerel.Advanced
         KeyValuePair<String, Process> kvp = (KeyValuePair<String, Process>)o;
         kvp.Value.WaitForExit();
         kvp.Value.Close();
-        openProcesses.Remove(kvp.Key);
+        lock (openProcesses)
+          openProcesses.Remove(kvp.Key);
       }
       catch (Exception) { }
     }
