@@ -174,7 +174,8 @@ namespace Jalrerel.SysInfo
             catch (Exception ex)
             {
                 if (Plugin.Application != null)
-                    Plugin.Application.WriteLog(ex.ToString());
+                    lock (Plugin.Application.Log)
+                        Plugin.Application.WriteLog(ex.ToString());
             }
         }
 

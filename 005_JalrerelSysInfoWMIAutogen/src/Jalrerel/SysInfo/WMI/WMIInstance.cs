@@ -342,8 +342,9 @@ namespace Jalrerel.SysInfo.WMI
             {
                 try
                 {
-                    // The class is loaded again here with qualifiers included, and disposed
-                    // afterwards, so any lookup failure ends in an empty description.
+                    // The class is loaded again here with qualifiers included, apart from the
+                    // class the instances use, and disposed afterwards, so any lookup failure
+                    // ends in an empty description.
                     string scope = className;
                     ManagementNamedValueCollection map = new ManagementNamedValueCollection();
                     map.Add("LocalOnly", false);
@@ -352,9 +353,8 @@ namespace Jalrerel.SysInfo.WMI
                     map.Add("IncludeClassOrigin", true);
                     ObjectGetOptions options = new ObjectGetOptions(map, new TimeSpan(0, 0, 0, 30), true);
 
-                    mc = new ManagementClass(scope, options);
-                    description = mc.Qualifiers["Description"].Value.ToString().Replace("Win32_", "");
-                    mc.Dispose();
+                    using (ManagementClass dmc = new ManagementClass(scope, options))
+                        description = dmc.Qualifiers["Description"].Value.ToString().Replace("Win32_", "");
                 }
                 catch (Exception)
                 {
@@ -423,8 +423,10 @@ namespace Jalrerel.SysInfo.WMI
                     {
                         // This trial pass makes enumeration errors show up inside this try, before
                         // any instances are built.
-                        moc.GetEnumerator().MoveNext();
-                        moc.GetEnumerator().Reset();
+                        using (ManagementObjectCollection.ManagementObjectEnumerator trial = moc.GetEnumerator())
+                            trial.MoveNext();
+                        using (ManagementObjectCollection.ManagementObjectEnumerator reset = moc.GetEnumerator())
+                            reset.Reset();
                         using (ManagementObjectCollection.ManagementObjectEnumerator mobenum = moc.GetEnumerator())
                         {
                             while (mobenum.MoveNext())
@@ -800,7 +802,9 @@ namespace Jalrerel.SysInfo.WMI
                 int i = 0;
                 foreach (Object o in mapping)
                 {
-                    if (o.ToString().Equals(val.ToString()))
+                    // BitMap holds bit positions: the label of the first bit set in the value is
+                    // returned.
+                    if (((Convert.ToUInt64(val) >> int.Parse(o.ToString())) & 1) == 1)
                     {
                         return values.GetValue(i).ToString();
                     }
@@ -910,7 +914,7 @@ namespace Jalrerel.SysInfo.WMI
                 {
                     sb.Append(ExtFormat(mc, pd.Name, o) + ", ");
                     i++;
-                    if (i == 15)
+                    if (i == 15 && array.Length > 15)
                     {
                         special = true;
                         break;
@@ -954,13 +958,15 @@ namespace Jalrerel.SysInfo.WMI
                 {
                     string val = "";
                     // Each reference opens another management object and class, and both are
-                    // disposed once the key value has been read.
-                    ManagementObject mo1 = new ManagementObject(pd.Value.ToString());
-                    ManagementClass mc1 = new ManagementClass(mo1.ClassPath);
-                    string keyField = FindKeyProperty(mc1);
-                    val = GetPropertyValue(mc1, mo1.Properties[keyField]);
-                    mc1.Dispose();
-                    mo1.Dispose();
+                    // disposed once the key value has been read, or its reading failed. A key
+                    // with no value reads as empty, as properties with no value are skipped.
+                    using (ManagementObject mo1 = new ManagementObject(pd.Value.ToString()))
+                    using (ManagementClass mc1 = new ManagementClass(mo1.ClassPath))
+                    {
+                        string keyField = FindKeyProperty(mc1);
+                        if (mo1.Properties[keyField].Value != null)
+                            val = GetPropertyValue(mc1, mo1.Properties[keyField]);
+                    }
                     return val;
                 }
                 else
