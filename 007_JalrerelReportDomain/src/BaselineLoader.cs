@@ -36,20 +36,24 @@ namespace Jalrerel.ReportDomain
 
 			// The file gets a fresh GUID and the file name as name and description, and the live
 			// baseline is restored afterwards, so the saved profile never shares a GUID with the
-			// current machine. If serialization throws, the restore lines never run and the stream
-			// stays open.
+			// current machine. The restore and the closing of the stream hold when serialization
+			// throws too.
 			app.Data.CurrentBaseline.NewGuid();
 			app.Data.CurrentBaseline.Name = Path.GetFileNameWithoutExtension(fileName);
 			app.Data.CurrentBaseline.Description = Path.GetFileNameWithoutExtension(fileName);
-			SaveBaseline(stream, app.Data.CurrentBaseline);
-
-			app.Data.CurrentBaseline.Name       = nameBackup;
-			app.Data.CurrentBaseline.Description= descriptionBackup;
-			app.Data.CurrentBaseline.GUID       = guidBackup;
+			try
+			{
+				SaveBaseline(stream, app.Data.CurrentBaseline);
+			}
+			finally
+			{
+				stream.Close();
+				app.Data.CurrentBaseline.Name       = nameBackup;
+				app.Data.CurrentBaseline.Description= descriptionBackup;
+				app.Data.CurrentBaseline.GUID       = guidBackup;
+			}
 			// Persists the restored baseline and regenerates the current report.
 			app.Data.SaveCurrentBaseline();
-
-			stream.Close();
 		}
 	}
 }

@@ -187,9 +187,8 @@ namespace Jalrerel.ReportDomain
             currentBaseline.DateStamp = DateTime.Now;
             this.app.SetState("CurrentBaseline", currentBaseline);
 
-            FileStream stream = new FileStream(app.LocalPath + "\\Temp\\CurrentBaseline.xml", FileMode.Create);
-            BaselineLoader.SaveBaseline(stream, currentBaseline);
-            stream.Close();
+            using (FileStream stream = new FileStream(app.LocalPath + "\\Temp\\CurrentBaseline.xml", FileMode.Create))
+                BaselineLoader.SaveBaseline(stream, currentBaseline);
 
             InternalGenerateReport();
         }

@@ -39,9 +39,8 @@ namespace Jalrerel.ReportDomain
             // The temporary XML is named from the destination's hash code, so concurrent builds to
             // different destinations use different files. Two destinations with equal hashes would
             // collide.
-            FileStream intermediate = File.Create(app.LocalPath + "\\Temp\\" + destination.GetHashCode().ToString() + ".xml");
-            SaveReport(intermediate, r);
-            intermediate.Close();
+            using (FileStream intermediate = File.Create(app.LocalPath + "\\Temp\\" + destination.GetHashCode().ToString() + ".xml"))
+                SaveReport(intermediate, r);
 
             XslCompiledTransform transformer = new XslCompiledTransform();
             // The XSLT path is relative to the working directory, not app.LocalPath, so this
@@ -96,9 +95,8 @@ namespace Jalrerel.ReportDomain
                 BuildReport(app, app.Data.CurrentReport, "HTML/Overview.xslt", app.LocalPath + "\\Reports\\Overview\\Report.html");
                 BuildReport(app, app.Data.CurrentReport, "CSV/Overview.xslt", app.LocalPath + "\\Reports\\Overview\\Report.csv");
 
-                FileStream file = File.Create(app.LocalPath + "\\Reports\\Report.xml");
-                SaveReport(file, app.Data.CurrentReport);
-                file.Close();
+                using (FileStream file = File.Create(app.LocalPath + "\\Reports\\Report.xml"))
+                    SaveReport(file, app.Data.CurrentReport);
             }
             catch (Exception e)
             {
