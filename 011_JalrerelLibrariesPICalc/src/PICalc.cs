@@ -155,6 +155,7 @@ namespace Jalrerel.Libraries.PICalc
                 // Cancel is checked only between iterations, so a pass already running completes
                 // first.
                 if ( Cancel ) {
+                    mpir.mpf_clear(temp);
                     mpir.mpf_clear(a1);
                     mpir.mpf_clear(b1);
                     mpir.mpf_clear(p1);
@@ -214,6 +215,11 @@ namespace Jalrerel.Libraries.PICalc
             mpir.mpf_clear(t);
             mpir.mpf_clear(p);
             mpir.mpf_clear(pi);
+            mpir.mpf_clear(temp);
+            mpir.mpf_clear(a1);
+            mpir.mpf_clear(b1);
+            mpir.mpf_clear(t1);
+            mpir.mpf_clear(p1);
             return piS;
         }
 
