@@ -112,6 +112,7 @@ namespace Jalrerel.SysMonitor
             // a closing window.
             m_Monitor.SnapshotChanged -= m_Monitor_SnapshotChanged;
             m_Monitor.Stop();
+            m_Timer.Stop();
         }
 
         private void MonitorWindow_Loaded(object sender, RoutedEventArgs e)
