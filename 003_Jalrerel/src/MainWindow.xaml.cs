@@ -152,20 +152,19 @@ namespace Jalrerel
                     this.Close();
                     return;
                 }
-                // If an exception is thrown before the Close call, the stream is left for the
-                // garbage collector to release.
+                // The stream is closed whether or not the script reads.
                 try
                 {
-                    FileStream stream = File.OpenRead(App.Args[0]);
-
-                    System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(System.Collections.ObjectModel.ObservableCollection<Jalrerel.PluginSDK.Batch.Call>));
-                    // DTD processing is prohibited and no resolver is set, so the script file
-                    // cannot pull in external entities or documents.
-                    System.Xml.XmlReaderSettings settings = new System.Xml.XmlReaderSettings { DtdProcessing = System.Xml.DtdProcessing.Prohibit, XmlResolver = null };
-                    // The file must hold an XML-serialized ObservableCollection of Batch.Call. Any
-                    // other root element throws and is reported by the catch below.
-                    cmds = (System.Collections.ObjectModel.ObservableCollection<Jalrerel.PluginSDK.Batch.Call>)serializer.Deserialize(System.Xml.XmlReader.Create(stream, settings));
-                    stream.Close();
+                    using (FileStream stream = File.OpenRead(App.Args[0]))
+                    {
+                        System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(System.Collections.ObjectModel.ObservableCollection<Jalrerel.PluginSDK.Batch.Call>));
+                        // DTD processing is prohibited and no resolver is set, so the script file
+                        // cannot pull in external entities or documents.
+                        System.Xml.XmlReaderSettings settings = new System.Xml.XmlReaderSettings { DtdProcessing = System.Xml.DtdProcessing.Prohibit, XmlResolver = null };
+                        // The file must hold an XML-serialized ObservableCollection of Batch.Call. Any
+                        // other root element throws and is reported by the catch below.
+                        cmds = (System.Collections.ObjectModel.ObservableCollection<Jalrerel.PluginSDK.Batch.Call>)serializer.Deserialize(System.Xml.XmlReader.Create(stream, settings));
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -599,9 +598,9 @@ namespace Jalrerel
                 // The area always holds at most one control. The old one is removed before the new
                 // one is added.
                 mainClientArea.Children.Clear();
+                clientControl = (System.Windows.UIElement)value;
                 if (value != null)
                 {
-                    clientControl = (System.Windows.UIElement)value;
                     mainClientArea.Children.Add(clientControl);
                 }
             }
@@ -957,7 +956,8 @@ namespace Jalrerel
         {
             if ((sender as MenuItem).Icon != null)
             {
-                ((sender as MenuItem).Icon as Image).Opacity = 0.5;
+                // Dimmed while disabled, whole again once enabled.
+                ((sender as MenuItem).Icon as Image).Opacity = (bool)e.NewValue ? 1.0 : 0.5;
             }
         }
 
