@@ -391,6 +391,7 @@ namespace Jalrerel.ReportUI
                     app.Notify("Sorry, the results could not be saved: " + ex.Message);
                 }
             }
+            dialog.Dispose();
         }
         #endregion
 
