@@ -138,10 +138,8 @@ namespace Jalrerel.ReportUI
         encoder.Frames.Add(BitmapFrame.Create(bmp));
 
         // save the file
-        Stream stream = File.Create(fileName);
-        encoder.Save(stream);
-        // The stream is closed only when the save succeeds.
-        stream.Close();
+        using (Stream stream = File.Create(fileName))
+          encoder.Save(stream);
       }
     }
 
