@@ -69,10 +69,10 @@ namespace Jalrerel.Advanced
 
       // A program name stays in the list from a successful start until its waiting thread sees it
       // exit, so only one instance is launched at a time.
-      bool bConfirm;
+      bool isOpen;
       lock (openProcesses)
-        bConfirm = !openProcesses.Contains(exeFile);
-      if (!bConfirm)
+        isOpen = openProcesses.Contains(exeFile);
+      if (isOpen)
       {
         app.Notify("This feature is already active. Please switch to it from the taskbar or by pressing Alt+Tab.");
         return;
@@ -83,12 +83,11 @@ namespace Jalrerel.Advanced
       psi.WorkingDirectory = Environment.CurrentDirectory;
       // Lowercasing the path lets the replacement match whatever case the host executable has; the
       // sibling program is expected next to it.
-      psi.FileName = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName.ToLower().Replace("\\jalrerel.exe", "\\" + exeFile);
+      psi.FileName = Process.GetCurrentProcess().MainModule.FileName.ToLower().Replace("\\jalrerel.exe", "\\" + exeFile);
 
       // Windows Vista and later report major version 6 or higher, where the "runas" verb raises
       // the elevation prompt.
-      bConfirm = Environment.OSVersion.Version.Major >= 6; //UAC required
-      if (bConfirm) psi.Verb = "runas";
+      if (Environment.OSVersion.Version.Major >= 6) psi.Verb = "runas"; //UAC required
 
 
       try

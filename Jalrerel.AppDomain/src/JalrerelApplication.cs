@@ -130,7 +130,7 @@ namespace Jalrerel.AppDomain
         /// Forwards a batch command to subscribers. With no subscribers the call is silently
         /// dropped.
         /// </summary>
-        public void InvokeBatchCall(Jalrerel.PluginSDK.Batch.Call call)
+        public void InvokeBatchCall(Call call)
         {
             if (BatchCall != null)
             {
@@ -181,11 +181,11 @@ namespace Jalrerel.AppDomain
         /// Return a state variable
         /// </summary>
         /// <param name="name">State variable name to look for</param>
-        /// <param name="wvDefault">Default value</param>
+        /// <param name="defaultValue">Default value</param>
         /// <returns>State variable value</returns>
-        object IJalrerelApplication.GetState(string name, object wvDefault)
+        object IJalrerelApplication.GetState(string name, object defaultValue)
         {
-            return base.GetState(name, wvDefault);
+            return base.GetState(name, defaultValue);
         }
 
         /// <summary>
