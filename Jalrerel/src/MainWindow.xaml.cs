@@ -191,16 +191,13 @@ namespace Jalrerel
                 }
                 else
                 {
-                    // timer code
-
                     var timer = new System.Windows.Threading.DispatcherTimer();
                     // This is a one-shot delay. The first tick stops the timer, so the trial check
                     // runs once, about a second after the window appears.
                     timer.Interval = new TimeSpan(0, 0, 1);
 
-                    var temp = timer;
-                    temp.Tick += new EventHandler(timer_Tick);
-                    temp.Start();
+                    timer.Tick += new EventHandler(timer_Tick);
+                    timer.Start();
                 }
             }
         }
@@ -212,17 +209,16 @@ namespace Jalrerel
         /// </summary>
         private bool PresentLicenseAgreement()
         {
-            bool bAccepted;
-            bAccepted = (bool)App.JalrerelApp.GetState("LicenseAccepted", false);
+            bool accepted = (bool)App.JalrerelApp.GetState("LicenseAccepted", false);
 
-            if (!bAccepted)
+            if (!accepted)
             {
                 App.JalrerelApp.WriteLog("Show license agreement");
                 var lic = new License();
                 lic.ShowDialog();
 
-                bAccepted = (bool)App.JalrerelApp.GetState("LicenseAccepted", false);
-                if (!bAccepted)
+                accepted = (bool)App.JalrerelApp.GetState("LicenseAccepted", false);
+                if (!accepted)
                 {
                     App.JalrerelApp.WriteLog("License declined");
                     this.Close();
@@ -411,7 +407,7 @@ namespace Jalrerel
                     Directory.CreateDirectory(target.FullName);
                 }
 
-                // Copy each file into it’s new directory.
+                // Copy each file into its new directory.
                 foreach (FileInfo fi in source.GetFiles())
                 {
                     // The overwrite flag is true, so running the copy again over an earlier copy
@@ -442,7 +438,7 @@ namespace Jalrerel
             App.JalrerelApp.WriteLog("Exporting program to " + path);
             try
             {
-                // make sure path exists, I presume
+                // A test file shows that the path exists and can be written.
                 File.WriteAllText(Path.Combine(path, "__cylerio_jalrerel_testfile1"), "Test");
                 File.Delete(Path.Combine(path, "__cylerio_jalrerel_testfile1"));
             }
@@ -503,8 +499,8 @@ namespace Jalrerel
 
         void toolsOptions_Execute(object sender, EventArgs e)
         {
-            Options opt = new Options();
-            opt.ShowDialog();
+            Options options = new Options();
+            options.ShowDialog();
         }
 
         void toolsWMIExplorer_Execute(object sender, EventArgs e)
@@ -517,8 +513,8 @@ namespace Jalrerel
 
         void helpAbout_Execute(object sender, EventArgs e)
         {
-            About abt = new About();
-            abt.ShowDialog();
+            About about = new About();
+            about.ShowDialog();
         }
 
         /// <summary>

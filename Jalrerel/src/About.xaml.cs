@@ -51,9 +51,9 @@ namespace Jalrerel {
 
         private void CmdCredits_Click(object sender, RoutedEventArgs e) {
             // The window is not modal, so each click opens another Credits window.
-            Credits aboutCrd = new Credits();
-            aboutCrd.Show();
-            aboutCrd.Activate();
+            Credits credits = new Credits();
+            credits.Show();
+            credits.Activate();
         }
     }
 }
