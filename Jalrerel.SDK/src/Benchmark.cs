@@ -1,32 +1,34 @@
 using System.Collections.Generic;
+using Jalrerel.PluginSDK;
+using Jalrerel.PluginSDK.DataModel;
+using Jalrerel.PluginSDK.Testing;
+using Jalrerel.Libraries.Testing;
 
 namespace Jalrerel.SDK
 {
     /// <summary>
-    /// This class provides our basic benchy driver interface -- all of the calls
-    /// that we need to run benchy functionality.
+    /// This class provides our basic benchmark driver interface -- all of the calls
+    /// that we need to run benchmark functionality.
     /// It allows us to easily abstract the frontend out.
     /// </summary>
     public class Benchmark
     {
         #region static helper methods
 
-        static Jalrerel.PluginSDK.Testing.ITestGroups tests;
+        static ITestGroups tests;
         static Benchmark()
         {
-            tests = new Jalrerel.Libraries.Testing.TestGroups();
+            tests = new TestGroups();
         }
 
         /// <summary>
         /// Gets an IProgressOperation that can be used to start and control running stress tests.
         /// </summary>
-        public static Jalrerel.PluginSDK.IProgressOperation GetDispatcher(Jalrerel.PluginSDK.DataModel.Baseline
-            results, ICollection<Jalrerel.PluginSDK.Testing.TestGroup> testsToRun,
-            ICollection<Jalrerel.PluginSDK.Testing.TestSetting> settings)
+        public static IProgressOperation GetDispatcher(Baseline results,
+            ICollection<TestGroup> testsToRun, ICollection<TestSetting> settings)
         {
             License.Validate();
-            Jalrerel.Libraries.Testing.TestDispatcher disp = 
-                new Jalrerel.Libraries.Testing.TestDispatcher(null, testsToRun);
+            TestDispatcher disp = new TestDispatcher(null, testsToRun);
             tests.InitBaselineDefaults(results);
             disp.Settings = settings;
             disp.CurrentBaseline = results;
@@ -34,7 +36,7 @@ namespace Jalrerel.SDK
             return disp;
         }
 
-        public static Jalrerel.PluginSDK.Testing.ITestGroups Tests
+        public static ITestGroups Tests
         {
             get
             {

@@ -37,14 +37,14 @@ namespace Jalrerel.SDK
         public static List<AuditTest> GetAllAuditTests()
         {
             License.Validate();
-            List<AuditTest> at = new List<AuditTest>();
-            foreach (AuditTestType atp in Enum.GetValues(typeof(AuditTestType)))
+            List<AuditTest> tests = new List<AuditTest>();
+            foreach (AuditTestType type in Enum.GetValues(typeof(AuditTestType)))
             {
-                AuditTest t = GetAuditTest(atp);
-                at.Add(t);
+                AuditTest test = GetAuditTest(type);
+                tests.Add(test);
             }
 
-            return at;
+            return tests;
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Jalrerel.SDK
         /// <summary>
         /// Loads the report from the given stream.
         /// </summary>
-        public static Jalrerel.PluginSDK.DataModel.Report LoadReport(Stream input)
+        public static Report LoadReport(Stream input)
         {
             License.Validate();
 
@@ -21,7 +21,7 @@ namespace Jalrerel.SDK
         /// <summary>
         /// Writes the benchmark report to the given stream.
         /// </summary>
-        public static void SaveReport(Stream output, Jalrerel.PluginSDK.DataModel.Report r)
+        public static void SaveReport(Stream output, Report r)
         {
             License.Validate();
             ReportBuilder.SaveReport(output, r);
@@ -31,7 +31,7 @@ namespace Jalrerel.SDK
         /// <summary>
         /// Loads a baseline object from the given stream.
         /// </summary>
-        public static Jalrerel.PluginSDK.DataModel.Baseline LoadBaseline(Stream input)
+        public static Baseline LoadBaseline(Stream input)
         {
             License.Validate();
 
@@ -41,7 +41,7 @@ namespace Jalrerel.SDK
         /// <summary>
         /// Saves the given baseline to the given stream in baseline file format
         /// </summary>
-        public static void SaveBaseline(Stream output, Jalrerel.PluginSDK.DataModel.Baseline baseline)
+        public static void SaveBaseline(Stream output, Baseline baseline)
         {
             License.Validate();
             BaselineLoader.SaveBaseline(output, baseline);

@@ -16,13 +16,13 @@ namespace Jalrerel.SDK
         /// <summary>
         /// Returns an IStressTest instance of the specified type.
         /// </summary>
-        public static Jalrerel.PluginSDK.Diagnostics.IStressTest GetStressTest(StressTestType testType)
+        public static IStressTest GetStressTest(StressTestType testType)
         {
             License.Validate();
             if (testType == StressTestType.Prime95)
             {
-                Assembly ass = Assembly.LoadFrom("PrimeStressLib.dll");
-                return (IStressTest)ass.CreateInstance(
+                Assembly assembly = Assembly.LoadFrom("PrimeStressLib.dll");
+                return (IStressTest)assembly.CreateInstance(
                     "Jalrerel.Libraries.PrimeStress.StressTestImpl");
             }
 
