@@ -31,13 +31,13 @@ namespace Jalrerel.SysInfo
         public void Load(IJalrerelApplication application)
         {
             app = application;
-            Stopwatch st = new Stopwatch();
-            st.Start();
+            Stopwatch stopwatch = new Stopwatch();
+            stopwatch.Start();
             SysInfoBuilder.BuildSysInfo();
-            app.WriteLog("T5 " + st.ElapsedMilliseconds);
+            app.WriteLog("T5 " + stopwatch.ElapsedMilliseconds);
             app.Data.SaveCurrentBaseline();
-            app.WriteLog("T6 " + st.ElapsedMilliseconds);
-            st.Stop();
+            app.WriteLog("T6 " + stopwatch.ElapsedMilliseconds);
+            stopwatch.Stop();
         }
 
         public void Unload()

@@ -89,16 +89,16 @@ namespace Jalrerel.SysInfo.WMI
             return name;
         }
 
-        private bool PContains(PropertyDataCollection pdc, string name)
+        private bool PropertiesContain(PropertyDataCollection pdc, string name)
         {
-            foreach (PropertyData qd in pdc)
-                if ((qd != null) && (qd.Name.Equals(name)))
+            foreach (PropertyData pd in pdc)
+                if ((pd != null) && (pd.Name.Equals(name)))
                     return true;
 
             return false;
         }
 
-        private bool QContains(QualifierDataCollection qdc, string name)
+        private bool QualifiersContain(QualifierDataCollection qdc, string name)
         {
             foreach (QualifierData qd in qdc)
                 if ((qd != null) && (qd.Name.Equals(name)))
@@ -196,10 +196,10 @@ namespace Jalrerel.SysInfo.WMI
                 values.Add(val);
 
                 if (mc != null && mc.Properties != null && mc.Properties.Count > 0 &&
-                    PContains(mc.Properties, pd.Name) &&
+                    PropertiesContain(mc.Properties, pd.Name) &&
                     mc.Properties[pd.Name].Qualifiers != null &&
                     mc.Properties[pd.Name].Qualifiers.Count > 0 &&
-                    QContains(mc.Properties[pd.Name].Qualifiers, "Description") &&
+                    QualifiersContain(mc.Properties[pd.Name].Qualifiers, "Description") &&
                     mc.Properties[pd.Name].Qualifiers["Description"].Value != null)
                 {
                     // Occurrences of the raw property name inside the description are replaced
@@ -345,7 +345,6 @@ namespace Jalrerel.SysInfo.WMI
                     // The class is loaded again here with qualifiers included, apart from the
                     // class the instances use, and disposed afterwards, so any lookup failure
                     // ends in an empty description.
-                    string scope = className;
                     ManagementNamedValueCollection map = new ManagementNamedValueCollection();
                     map.Add("LocalOnly", false);
                     map.Add("IncludeQualifiers", true);
@@ -353,8 +352,8 @@ namespace Jalrerel.SysInfo.WMI
                     map.Add("IncludeClassOrigin", true);
                     ObjectGetOptions options = new ObjectGetOptions(map, new TimeSpan(0, 0, 0, 30), true);
 
-                    using (ManagementClass dmc = new ManagementClass(scope, options))
-                        description = dmc.Qualifiers["Description"].Value.ToString().Replace("Win32_", "");
+                    using (ManagementClass descriptionClass = new ManagementClass(className, options))
+                        description = descriptionClass.Qualifiers["Description"].Value.ToString().Replace("Win32_", "");
                 }
                 catch (Exception)
                 {
@@ -427,11 +426,11 @@ namespace Jalrerel.SysInfo.WMI
                             trial.MoveNext();
                         using (ManagementObjectCollection.ManagementObjectEnumerator reset = moc.GetEnumerator())
                             reset.Reset();
-                        using (ManagementObjectCollection.ManagementObjectEnumerator mobenum = moc.GetEnumerator())
+                        using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = moc.GetEnumerator())
                         {
-                            while (mobenum.MoveNext())
+                            while (enumerator.MoveNext())
                             {
-                                tmp = (ManagementObject)mobenum.Current;
+                                tmp = (ManagementObject)enumerator.Current;
                                 break;
                             }
                         }
@@ -445,11 +444,11 @@ namespace Jalrerel.SysInfo.WMI
                     }
                     try
                     {
-                        using (ManagementObjectCollection.ManagementObjectEnumerator mobenum = moc.GetEnumerator())
+                        using (ManagementObjectCollection.ManagementObjectEnumerator enumerator = moc.GetEnumerator())
                         {
-                            while (mobenum.MoveNext())
+                            while (enumerator.MoveNext())
                             {
-                                tmp = (ManagementObject)mobenum.Current;
+                                tmp = (ManagementObject)enumerator.Current;
                                 if (tmp != null)
                                 {
                                     try
@@ -556,13 +555,11 @@ namespace Jalrerel.SysInfo.WMI
                             if (mc.Properties != null && mc.Properties.Count > 0 &&
                                 mc.Properties["Caption"] != null)
                             {
-                                mc.Properties["Caption"].ToString();
                                 return "Caption";
                             }
                             if (mc.Properties != null && mc.Properties.Count > 0 &&
                                 mc.Properties["Name"] != null)
                             {
-                                mc.Properties["Name"].ToString();
                                 return "Name";
                             }
                         }
@@ -574,16 +571,16 @@ namespace Jalrerel.SysInfo.WMI
             return "Name";
         }
 
-        private static bool PContains(PropertyDataCollection pdc, string name)
+        private static bool PropertiesContain(PropertyDataCollection pdc, string name)
         {
-            foreach (PropertyData qd in pdc)
-                if ((qd != null) && (qd.Name.Equals(name)))
+            foreach (PropertyData pd in pdc)
+                if ((pd != null) && (pd.Name.Equals(name)))
                     return true;
 
             return false;
         }
 
-        private static bool QContains(QualifierDataCollection qdc, string name)
+        private static bool QualifiersContain(QualifierDataCollection qdc, string name)
         {
             foreach (QualifierData qd in qdc)
                 if ((qd != null) && (qd.Name.Equals(name)))
@@ -601,14 +598,14 @@ namespace Jalrerel.SysInfo.WMI
         private static string ExtFormat(ManagementClass mc, string name, object val)
         {
             if (mc != null && mc.Properties != null && mc.Properties.Count > 0 &&
-                PContains(mc.Properties, name) &&
+                PropertiesContain(mc.Properties, name) &&
                 mc.Properties[name].Qualifiers != null &&
                 mc.Properties[name].Qualifiers.Count > 0 &&
-                QContains(mc.Properties[name].Qualifiers, "Units") &&
+                QualifiersContain(mc.Properties[name].Qualifiers, "Units") &&
                 mc.Properties[name].Qualifiers["Units"].Value != null)
             {
-                string UnitValue = mc.Properties[name].Qualifiers["Units"].Value.ToString();
-                if (UnitValue.Equals("Bytes"))
+                string unitValue = mc.Properties[name].Qualifiers["Units"].Value.ToString();
+                if (unitValue.Equals("Bytes"))
                 {
                     double bytes = double.Parse(val.ToString());
 
@@ -651,7 +648,7 @@ namespace Jalrerel.SysInfo.WMI
                         return bytes.ToString() + " EB";
                     }
                 }
-                if (UnitValue.ToLower().Equals("kilobytes"))
+                if (unitValue.ToLower().Equals("kilobytes"))
                 {
                     double kilobytes = double.Parse(val.ToString());
                     if (kilobytes < Math.Pow(2, 20) && kilobytes >= Math.Pow(2, 10)) //MiB
@@ -691,7 +688,7 @@ namespace Jalrerel.SysInfo.WMI
                         return kilobytes.ToString() + " ZB";
                     }
                 }
-                if (UnitValue.ToLower().Equals("megabytes"))
+                if (unitValue.ToLower().Equals("megabytes"))
                 {
                     double megabytes = double.Parse(val.ToString());
                     if (megabytes < Math.Pow(2, 20) && megabytes >= Math.Pow(2, 10)) //GiB
@@ -731,17 +728,17 @@ namespace Jalrerel.SysInfo.WMI
                         return megabytes.ToString() + " YB";
                     }
                 }
-                if (UnitValue.ToLower().Equals("tenth-volts"))
+                if (unitValue.ToLower().Equals("tenth-volts"))
                 {
-                    double dval = double.Parse(val.ToString());
+                    double volts = double.Parse(val.ToString());
                     // For example, a raw value of 33 is shown as "3.3 Volts".
-                    dval = dval / 10;
-                    return dval.ToString() + " Volts";
+                    volts = volts / 10;
+                    return volts.ToString() + " Volts";
                 }
 
 
 
-                if (UnitValue.ToLower().Equals("nanoseconds"))
+                if (unitValue.ToLower().Equals("nanoseconds"))
                 {
                     // A Speed value of 100 or more in nanosecond units is shown as MHz. Smaller
                     // values fall through and are shown as nanoseconds.
@@ -753,23 +750,23 @@ namespace Jalrerel.SysInfo.WMI
                         }
                     }
                 }
-                if (UnitValue.ToLower().Equals("megahertz"))
+                if (unitValue.ToLower().Equals("megahertz"))
                 {
                     return val.ToString() + " MHz";
                 }
                 else
                 {
-                    return val.ToString() + " " + UnitValue;
+                    return val.ToString() + " " + unitValue;
                 }
 
             }
             else if (mc != null && mc.Properties != null && mc.Properties.Count > 0 &&
-                    PContains(mc.Properties, name) &&
+                    PropertiesContain(mc.Properties, name) &&
                     mc.Properties[name].Qualifiers != null &&
                     mc.Properties[name].Qualifiers.Count > 0 &&
-                    QContains(mc.Properties[name].Qualifiers, "Values") &&
+                    QualifiersContain(mc.Properties[name].Qualifiers, "Values") &&
                     mc.Properties[name].Qualifiers["Values"].Value != null &&
-                    QContains(mc.Properties[name].Qualifiers, "ValueMap") &&
+                    QualifiersContain(mc.Properties[name].Qualifiers, "ValueMap") &&
                     mc.Properties[name].Qualifiers["ValueMap"].Value != null)
             {
                 Array mapping = (Array)mc.Properties[name].Qualifiers["ValueMap"].Value;
@@ -788,12 +785,12 @@ namespace Jalrerel.SysInfo.WMI
                 }
             }
             if (mc != null && mc.Properties != null && mc.Properties.Count > 0 &&
-                    PContains(mc.Properties, name) &&
+                    PropertiesContain(mc.Properties, name) &&
                     mc.Properties[name].Qualifiers != null &&
                     mc.Properties[name].Qualifiers.Count > 0 &&
-                    QContains(mc.Properties[name].Qualifiers, "BitValues") &&
+                    QualifiersContain(mc.Properties[name].Qualifiers, "BitValues") &&
                     mc.Properties[name].Qualifiers["BitValues"].Value != null &&
-                    QContains(mc.Properties[name].Qualifiers, "BitMap") &&
+                    QualifiersContain(mc.Properties[name].Qualifiers, "BitMap") &&
                     mc.Properties[name].Qualifiers["BitMap"].Value != null)
             {
                 Array mapping = (Array)mc.Properties[name].Qualifiers["BitMap"].Value;
@@ -812,10 +809,10 @@ namespace Jalrerel.SysInfo.WMI
                 }
             }
             if (mc != null && mc.Properties != null && mc.Properties.Count > 0 &&
-                    PContains(mc.Properties, name) &&
+                    PropertiesContain(mc.Properties, name) &&
                     mc.Properties[name].Qualifiers != null &&
                     mc.Properties[name].Qualifiers.Count > 0 &&
-                    QContains(mc.Properties[name].Qualifiers, "Values") &&
+                    QualifiersContain(mc.Properties[name].Qualifiers, "Values") &&
                     mc.Properties[name].Qualifiers["Values"].Value != null)
             {
                 Array values = (Array)mc.Properties[name].Qualifiers["Values"].Value;
@@ -834,10 +831,10 @@ namespace Jalrerel.SysInfo.WMI
                 }
             }
             if (mc != null && mc.Properties != null && mc.Properties.Count > 0 &&
-                    PContains(mc.Properties, name) &&
+                    PropertiesContain(mc.Properties, name) &&
                     mc.Properties[name].Qualifiers != null &&
                     mc.Properties[name].Qualifiers.Count > 0 &&
-                    QContains(mc.Properties[name].Qualifiers, "BitValues") &&
+                    QualifiersContain(mc.Properties[name].Qualifiers, "BitValues") &&
                     mc.Properties[name].Qualifiers["BitValues"].Value != null)
             {
                 string res = "";
@@ -909,14 +906,14 @@ namespace Jalrerel.SysInfo.WMI
                 Array array = (Array)pd.Value;
                 StringBuilder sb = new StringBuilder();
                 int i = 0;
-                bool special = false;
+                bool truncated = false;
                 foreach (Object o in array)
                 {
                     sb.Append(ExtFormat(mc, pd.Name, o) + ", ");
                     i++;
                     if (i == 15 && array.Length > 15)
                     {
-                        special = true;
+                        truncated = true;
                         break;
                     }
                 }
@@ -930,7 +927,7 @@ namespace Jalrerel.SysInfo.WMI
                 catch (Exception)
                 {
                 }
-                if (special) sb.Append(" ...");
+                if (truncated) sb.Append(" ...");
 
                 return sb.ToString();
             }
@@ -960,12 +957,12 @@ namespace Jalrerel.SysInfo.WMI
                     // Each reference opens another management object and class, and both are
                     // disposed once the key value has been read, or its reading failed. A key
                     // with no value reads as empty, as properties with no value are skipped.
-                    using (ManagementObject mo1 = new ManagementObject(pd.Value.ToString()))
-                    using (ManagementClass mc1 = new ManagementClass(mo1.ClassPath))
+                    using (ManagementObject referenced = new ManagementObject(pd.Value.ToString()))
+                    using (ManagementClass referencedClass = new ManagementClass(referenced.ClassPath))
                     {
-                        string keyField = FindKeyProperty(mc1);
-                        if (mo1.Properties[keyField].Value != null)
-                            val = GetPropertyValue(mc1, mo1.Properties[keyField]);
+                        string keyField = FindKeyProperty(referencedClass);
+                        if (referenced.Properties[keyField].Value != null)
+                            val = GetPropertyValue(referencedClass, referenced.Properties[keyField]);
                     }
                     return val;
                 }

@@ -149,8 +149,8 @@ namespace Jalrerel.SysInfo
 
         private class SysInfoThreadParams
         {
-            public Baseline B;
-            public ISysInfo S;
+            public Baseline Baseline;
+            public ISysInfo Source;
         }
 
         /// <summary>
@@ -164,12 +164,12 @@ namespace Jalrerel.SysInfo
                 SysInfoThreadParams p = (SysInfoThreadParams)o;
 
                 int start = Environment.TickCount;
-                AddSysInfo(p.B, p.S);
+                AddSysInfo(p.Baseline, p.Source);
                 int time = Environment.TickCount - start;
 
                 if (Plugin.Application != null)
                     lock (Plugin.Application.Log)
-                        Plugin.Application.WriteLog(p.S.DisplayName + " TOOK " + time);
+                        Plugin.Application.WriteLog(p.Source.DisplayName + " TOOK " + time);
             }
             catch (Exception ex)
             {
@@ -219,7 +219,7 @@ namespace Jalrerel.SysInfo
 
             b.SystemInfoDictionary.Clear();
 
-            Microsoft.VisualBasic.Devices.Computer info = new Microsoft.VisualBasic.Devices.Computer();
+            Computer info = new Computer();
 
             // Support for the "System Summary"
             string processor = WMIQuery("Win32_Processor", "Name").Replace("CPU", "");
@@ -273,7 +273,7 @@ namespace Jalrerel.SysInfo
                 "The current (running) operating system.");
 
             if (extended && (Plugin.Application == null || 
-                (Plugin.Application != null && Plugin.Application.Data.IsExtendedSysInfoReady)))
+                Plugin.Application.Data.IsExtendedSysInfoReady))
             {
                 ReloadExtendedSysInfo(b);
 
@@ -288,15 +288,15 @@ namespace Jalrerel.SysInfo
         {
             // Every type whose full name contains "autogen" and that is an ISysInfo gets its own
             // thread. CreateInstance needs a public parameterless constructor.
-            var ass = Assembly.GetExecutingAssembly();
+            var assembly = Assembly.GetExecutingAssembly();
 
             var threads = new List<Thread>();
-            foreach (var t in ass.GetTypes())
+            foreach (var t in assembly.GetTypes())
             {
                 if (!t.FullName.ToLower().Contains("autogen"))
                     continue;
 
-                var o = ass.CreateInstance(t.FullName);
+                var o = assembly.CreateInstance(t.FullName);
                 if (!(o is ISysInfo))
                     continue;
 
@@ -306,12 +306,11 @@ namespace Jalrerel.SysInfo
                 thr.CurrentUICulture = Thread.CurrentThread.CurrentUICulture;
 
                 SysInfoThreadParams param = new SysInfoThreadParams();
-                param.B = b;
-                param.S = (ISysInfo)o;
+                param.Baseline = b;
+                param.Source = (ISysInfo)o;
                 thr.Start(param);
 
                 threads.Add(thr);
-                continue;
             }
 
             // Waits for every category to finish before the baseline is saved.
