@@ -49,7 +49,7 @@ namespace Jalrerel.Libraries.PrimeStress
         #region Methods
 
         /// <summary>
-        /// Loads a native win32 DLL and it's dependencies.
+        /// Loads a native win32 DLL and its dependencies.
         /// </summary>
         /// <param name="dllFilePath">The native DLL's absolute path</param>
         /// <returns>The pointer to the loaded library.</returns>
@@ -85,8 +85,8 @@ namespace Jalrerel.Libraries.PrimeStress
                 throw new Exception("DLL handle is invalid. Test should be started first.");
             }
             // The entry point is looked up on every call rather than cached.
-            IntPtr proceduceHandle = GetProcAddress(dll, entryPoint);
-            Delegate mappedDelegate = Marshal.GetDelegateForFunctionPointer(proceduceHandle, func);
+            IntPtr procedureHandle = GetProcAddress(dll, entryPoint);
+            Delegate mappedDelegate = Marshal.GetDelegateForFunctionPointer(procedureHandle, func);
             return mappedDelegate.DynamicInvoke(args);
         }
 
@@ -108,8 +108,7 @@ namespace Jalrerel.Libraries.PrimeStress
             {
                 Directory.CreateDirectory(storePathName);
             }
-            string exePath = Path.Combine(storePathName, "PrimeStress.dll");
-            return exePath;
+            return Path.Combine(storePathName, "PrimeStress.dll");
         }
 
         /// <summary>
@@ -117,11 +116,11 @@ namespace Jalrerel.Libraries.PrimeStress
         /// </summary>
         private static void Initialize()
         {
-            string exePath = GetDLLPath();
+            string dllPath = GetDLLPath();
 
             // An existing file is reused as is; a file left by an earlier run of the same build is
             // loaded without being rewritten.
-            if (!File.Exists(exePath))
+            if (!File.Exists(dllPath))
             {
                 byte[] buffer;
                 // The embedded resource is chosen by pointer size, e.g. 8 bytes gives Win64,
@@ -131,13 +130,13 @@ namespace Jalrerel.Libraries.PrimeStress
                     buffer = NETXPF.Library.IOUtils.ReadFully(stream);
                 }
 
-                using(FileStream fs = new FileStream(exePath, FileMode.Create))
+                using(FileStream fs = new FileStream(dllPath, FileMode.Create))
                 {
                     fs.Write(buffer, 0, buffer.Length);
                 }
             }
 
-            dllHandle = LoadWin32Library(exePath);
+            dllHandle = LoadWin32Library(dllPath);
             // The exit handler is registered only after a successful load, and StartTest only
             // calls Initialize while the handle is zero, so the handler is added once per load.
             if (dllHandle != IntPtr.Zero)
@@ -162,12 +161,12 @@ namespace Jalrerel.Libraries.PrimeStress
                 // file cannot be removed.
                 FreeLibrary(dllHandle);
 
-                string exePath = GetDLLPath();
+                string dllPath = GetDLLPath();
                 try
                 {
-                    File.Delete(exePath);
+                    File.Delete(dllPath);
                     // Only the directory is removed, which succeeds just when it holds no other files.
-                    Directory.Delete(Path.GetDirectoryName(exePath));
+                    Directory.Delete(Path.GetDirectoryName(dllPath));
                 }
                 // Another process of the same build may still have the library loaded.
                 catch (IOException) { }
@@ -194,9 +193,7 @@ namespace Jalrerel.Libraries.PrimeStress
             // lost.
             PInvoke( dllHandle, "setOutputDelegate", typeof( setOutputDelegate ), new Object[] { outCallback } );
             
-            Int32 numThreads = (Int32)PInvoke( dllHandle, "primeTortureTest", typeof( primeTortureTest ), new Object[] { numWorkers } );
-            
-            return numThreads;
+            return (Int32)PInvoke( dllHandle, "primeTortureTest", typeof( primeTortureTest ), new Object[] { numWorkers } );
         }
 
         /// <summary>

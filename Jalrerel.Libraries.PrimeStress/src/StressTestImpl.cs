@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using Jalrerel.PluginSDK.Diagnostics;
 
 namespace Jalrerel.Libraries.PrimeStress
@@ -7,8 +6,6 @@ namespace Jalrerel.Libraries.PrimeStress
     public class StressTestImpl : IStressTest
     {
         #region OutputEvent
-        private EventHandlerList eventList = new EventHandlerList();
-
         public event StressTestOutput Output;
         #endregion
 
