@@ -7,13 +7,13 @@ namespace Jalrerel.ReportDomain
 {
 	public class BaselineLoader
 	{
-		public static Baseline LoadBaseline(System.IO.Stream input)
+		public static Baseline LoadBaseline(Stream input)
 		{
 			XmlSerializer serializer = new XmlSerializer(typeof(Baseline));
 			return (Baseline)serializer.Deserialize(input);
 		}
 
-		public static void SaveBaseline(System.IO.Stream output, Baseline baseline)
+		public static void SaveBaseline(Stream output, Baseline baseline)
 		{
 			XmlSerializer serializer = new XmlSerializer(typeof(Baseline));
 			// Serializing under a lock on the baseline keeps another thread that locks the same

@@ -47,32 +47,32 @@ namespace Jalrerel.ReportDomain
             currentBaseline.Name = "Current";
             currentBaseline.Description = "The current (local) machine";
 
-            Stopwatch pureTimer = new Stopwatch();
-            pureTimer.Start();
+            Stopwatch stopwatch = new Stopwatch();
+            stopwatch.Start();
 
             // Try loading current machine...
             Baseline saved = (Baseline)this.app.GetState("CurrentBaseline", null);
             if (saved != null)
                 currentBaseline = saved;
-            this.app.WriteLog("T7 " + pureTimer.ElapsedMilliseconds);
+            this.app.WriteLog("T7 " + stopwatch.ElapsedMilliseconds);
             // Grades must load before any report is generated, because InternalGenerateReport
             // computes every grade for every shown machine.
             LoadSystemGrades();
-            this.app.WriteLog("T8 " + pureTimer.ElapsedMilliseconds);
+            this.app.WriteLog("T8 " + stopwatch.ElapsedMilliseconds);
             // The library must exist before SaveCurrentBaseline, which regenerates the report from
             // baselineLibrary.Values.
             LoadLibrary();
-            this.app.WriteLog("T9 " + pureTimer.ElapsedMilliseconds);
+            this.app.WriteLog("T9 " + stopwatch.ElapsedMilliseconds);
             this.app.RequestDefaultResults(currentBaseline);
-            this.app.WriteLog("T10 " + pureTimer.ElapsedMilliseconds);
+            this.app.WriteLog("T10 " + stopwatch.ElapsedMilliseconds);
             // SaveCurrentBaseline and SaveLibrary each rebuild the report, so construction raises
             // CurrentReportChanged twice.
             SaveCurrentBaseline();
-            this.app.WriteLog("T11 " + pureTimer.ElapsedMilliseconds);
+            this.app.WriteLog("T11 " + stopwatch.ElapsedMilliseconds);
             SaveLibrary();
-            this.app.WriteLog("T12 " + pureTimer.ElapsedMilliseconds);
+            this.app.WriteLog("T12 " + stopwatch.ElapsedMilliseconds);
 
-            pureTimer.Stop();
+            stopwatch.Stop();
         }
 
         public void SaveLibrary()

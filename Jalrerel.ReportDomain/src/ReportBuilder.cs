@@ -69,13 +69,13 @@ namespace Jalrerel.ReportDomain
             File.Delete(app.LocalPath + "\\Temp\\" + destination.GetHashCode().ToString() + ".xml");
         }
 
-        public static Report LoadReport(System.IO.Stream input)
+        public static Report LoadReport(Stream input)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(Report));
             return (Report)serializer.Deserialize(input);
         }
 
-        public static void SaveReport(System.IO.Stream output, Report r)
+        public static void SaveReport(Stream output, Report r)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(Report));
             lock (r)
@@ -111,26 +111,26 @@ namespace Jalrerel.ReportDomain
             try
             {
                 // Build a report for just this one machine
-                Report myReport = new Report();
+                Report machineReport = new Report();
                 // Each machine gets its own Report, so threads never write into the shared
                 // CurrentReport; the shared baseline is still serialized under its lock.
-                myReport.Baselines.Add(targetBaseline);
+                machineReport.Baselines.Add(targetBaseline);
 
                 // Generate report pages that are specific to individual machines (detailed pages)
-                BuildReport(app, myReport, "HTML/SystemInfo.xslt",     MachineReportPath("System Information", targetBaseline, ".html"));
+                BuildReport(app, machineReport, "HTML/SystemInfo.xslt",     MachineReportPath("System Information", targetBaseline, ".html"));
 
                 // Choose the type of system grade calculations to show on the report for this system
                 foreach (SystemGradeCalculation sg in app.Data.CurrentReport.SystemGrades)
                     if (sg.BaselineGUID.Equals(targetBaseline.GUID))
-                        myReport.SystemGrades.Add(sg);
+                        machineReport.SystemGrades.Add(sg);
 
                 // Build performance/security report pages
-                BuildReport(app, myReport, "HTML/SystemPerf.xslt",     MachineReportPath("System Performance", targetBaseline, ".html"));
-                // System grades were copied into myReport before this point, so the performance,
+                BuildReport(app, machineReport, "HTML/SystemPerf.xslt",     MachineReportPath("System Performance", targetBaseline, ".html"));
+                // System grades were copied into machineReport before this point, so the performance,
                 // audit and grade pages see only this machine's calculations.
-                BuildReport(app, myReport, "HTML/Audit.xslt",          MachineReportPath("Audit", targetBaseline, ".html"));
-                BuildReport(app, myReport, "CSV/SystemGrade.xslt",     MachineReportPath("System Performance", targetBaseline, ".csv"));
-                BuildReport(app, myReport, "CSV/Audit.xslt",           MachineReportPath("Audit", targetBaseline, ".csv"));
+                BuildReport(app, machineReport, "HTML/Audit.xslt",          MachineReportPath("Audit", targetBaseline, ".html"));
+                BuildReport(app, machineReport, "CSV/SystemGrade.xslt",     MachineReportPath("System Performance", targetBaseline, ".csv"));
+                BuildReport(app, machineReport, "CSV/Audit.xslt",           MachineReportPath("Audit", targetBaseline, ".csv"));
             }
             catch (Exception e)
             {
@@ -171,12 +171,12 @@ namespace Jalrerel.ReportDomain
 
             // The overview thread starts before the per-machine folders are cleared; it writes
             // only to Reports\Overview and Reports\Report.xml, so there is no overlap.
-            Thread OverviewThread = new Thread(new ThreadStart(builder.thread_Overview));
+            Thread overviewThread = new Thread(new ThreadStart(builder.thread_Overview));
             // New threads do not inherit the caller's culture, so it is copied to keep number and
             // date formatting in the reports consistent.
-            OverviewThread.CurrentCulture = Thread.CurrentThread.CurrentCulture;
-            OverviewThread.CurrentUICulture = Thread.CurrentThread.CurrentUICulture;
-            OverviewThread.Start();
+            overviewThread.CurrentCulture = Thread.CurrentThread.CurrentCulture;
+            overviewThread.CurrentUICulture = Thread.CurrentThread.CurrentUICulture;
+            overviewThread.Start();
 
             EnsureDirectory(app, "System Information");
             EnsureDirectory(app, "System Performance");
@@ -195,7 +195,7 @@ namespace Jalrerel.ReportDomain
             }
             foreach (Thread t in threads)
                 t.Join();
-            OverviewThread.Join();
+            overviewThread.Join();
             // All threads are joined before checking, so no thread is still writing when the error
             // is thrown.
             if (builder.error != null)
