@@ -28,13 +28,13 @@ namespace Jalrerel.NorleTro
             // The inner dictionaries are the shared ones, not copies.
             get 
             {
-                Dictionary<string, Dictionary<int, TestGroup>> temp = new Dictionary<string, Dictionary<int, TestGroup>>();
+                Dictionary<string, Dictionary<int, TestGroup>> advancedTests = new Dictionary<string, Dictionary<int, TestGroup>>();
 
                 foreach (string key in tests.AllTests.Keys)
                     if (key != "Standard")
-                        temp.Add(key, tests.AllTests[key]);
+                        advancedTests.Add(key, tests.AllTests[key]);
 
-                return temp;
+                return advancedTests;
             }
         }
 

@@ -19,11 +19,11 @@ namespace Jalrerel.NorleTro
             base.Initialize();
 
             // Add this test to Advanced
-            TestGroup tgUser = AllTests["User"][19];
-            tgUser.Group.Add(new UserTest() { Header = "Reaction Time", Unit = "ms", Weight = 1 });
+            TestGroup tgReactionTime = AllTests["User"][19];
+            tgReactionTime.Group.Add(new UserTest() { Header = "Reaction Time", Unit = "ms", Weight = 1 });
 
-            TestGroup tgUser1 = AllTests["User"][21];
-            tgUser1.Group.Add(new UserTest() { Header = "Precision Click Time", Unit = "ms", Weight = 1, TestWindowType = typeof(ClickPrecision) });
+            TestGroup tgClickPrecision = AllTests["User"][21];
+            tgClickPrecision.Group.Add(new UserTest() { Header = "Precision Click Time", Unit = "ms", Weight = 1, TestWindowType = typeof(ClickPrecision) });
 
             // Add these tests to the default set
             AllTests["Standard"][3].Group.Add(new VideoTest() { Header = "WPF Pixel Shaders and Text Rendering", Unit = "MP/s", Weight = 0.6, WPFImpl = new V2D.WPFTest() });

@@ -33,17 +33,17 @@ namespace Jalrerel.NorleTro
             app.Window.ToolbarCommands.Insert(0, JalrerelCommand.Separator);
 
             int index = 0;
-            IJalrerelCommand bmk;
+            IJalrerelCommand groupCmd;
 
             foreach (TestGroup tg in TestGroups.Groups.Values)
             {
-                bmk = new JalrerelCommand() { ID = "fileJalrerel" + tg.ID, Tag = tg, Title = tg.AccelHeader, ImageSource = new Uri("pack://application:,,,/Resources;component/Images/Benchmarks/" + tg.ID + ".png"), Description = tg.Description };
+                groupCmd = new JalrerelCommand() { ID = "fileJalrerel" + tg.ID, Tag = tg, Title = tg.AccelHeader, ImageSource = new Uri("pack://application:,,,/Resources;component/Images/Benchmarks/" + tg.ID + ".png"), Description = tg.Description };
 
-                jalrerelCmd.Commands.Add(bmk);
-                app.Window.ToolbarCommands.Insert(index, bmk);
+                jalrerelCmd.Commands.Add(groupCmd);
+                app.Window.ToolbarCommands.Insert(index, groupCmd);
 
                 // The group travels in Tag, so one handler serves every group command.
-                bmk.Execute += new EventHandler(jalrerelCmd_Execute);
+                groupCmd.Execute += new EventHandler(jalrerelCmd_Execute);
 
                 index++;
             }
@@ -55,9 +55,9 @@ namespace Jalrerel.NorleTro
 
             jalrerelCmd.Commands.Add(new JalrerelCommand() { ID = "fileJalrerelSched", Title = "_Batch Testing...", ImageSource = new Uri("pack://application:,,,/Resources;component/Images/Application/Schedule.png"), Description = "Run benchmark tests from the command line." });
 
-            IJalrerelCommand fileMnu = JalrerelCommand.Find(app.Window.MenuCommands, "fileMenu");
-            fileMnu.Commands.Insert(0, JalrerelCommand.Separator);
-            fileMnu.Commands.Insert(0, jalrerelCmd);
+            IJalrerelCommand fileMenu = JalrerelCommand.Find(app.Window.MenuCommands, "fileMenu");
+            fileMenu.Commands.Insert(0, JalrerelCommand.Separator);
+            fileMenu.Commands.Insert(0, jalrerelCmd);
 
             app.Window.ToolbarCommands.Insert(0, JalrerelCommand.Separator);
             // Commands[0] is Run All, because it was added first.
@@ -74,9 +74,9 @@ namespace Jalrerel.NorleTro
 
         void cmdAdvanced_Execute(object sender, EventArgs e)
         {
-            Advanced.MainWindow wndAdvanced = new Advanced.MainWindow();
+            Advanced.MainWindow advancedWindow = new Advanced.MainWindow();
            
-            wndAdvanced.Show();
+            advancedWindow.Show();
         }
 
         private static readonly Random tipRandom = new Random();
@@ -142,17 +142,17 @@ namespace Jalrerel.NorleTro
             // app must be set before SetApplication and HookUI, which read it. T1 and T2 log
             // elapsed milliseconds.
             app = application;
-            Stopwatch sw2 = new Stopwatch();
-            sw2.Start();
+            Stopwatch stopwatch = new Stopwatch();
+            stopwatch.Start();
             TestGroups.SetApplication(app);
 
-            Application.WriteLog("T1 " + sw2.ElapsedMilliseconds);
+            Application.WriteLog("T1 " + stopwatch.ElapsedMilliseconds);
 
             HookUI();
 
-            Application.WriteLog("T2 " + sw2.ElapsedMilliseconds);
+            Application.WriteLog("T2 " + stopwatch.ElapsedMilliseconds);
 
-            sw2.Stop();
+            stopwatch.Stop();
 
             app.BatchCall += new Action<Call>(app_BatchCall);
         }
@@ -184,8 +184,8 @@ namespace Jalrerel.NorleTro
                 // Add each test id to the test dispatcher.
                 foreach (string id in ids)
                 {
-                    int iID = int.Parse(id);
-                    test.Groups.Add(TestGroups.Groups[iID]);
+                    int groupID = int.Parse(id);
+                    test.Groups.Add(TestGroups.Groups[groupID]);
                 }
 
                 // Values from earlier Set* calls stay in static fields for later RunTests calls.
@@ -232,12 +232,12 @@ namespace Jalrerel.NorleTro
 
                 calls.Add(new Call() { Command = "RunTests", Index = 0, Parameters = new ObservableCollection<Parameter>(new Parameter[] { new Parameter() { Name = "IDList", Value = ids } }) });
 
-                System.Xml.Serialization.XmlSerializer s = new System.Xml.Serialization.XmlSerializer(calls.GetType());
+                System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(calls.GetType());
 
                 // File.Create overwrites an existing script. It throws if the Temp folder does not
                 // exist.
-                System.IO.FileStream fs = System.IO.File.Create(Application.LocalPath + "\\Temp\\SampleScript.txt");
-                s.Serialize(fs, calls);
+                FileStream fs = File.Create(Application.LocalPath + "\\Temp\\SampleScript.txt");
+                serializer.Serialize(fs, calls);
                 fs.Close();
 
                 // The script opens in its associated program. The handle is closed at once,

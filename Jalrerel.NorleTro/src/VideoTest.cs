@@ -9,7 +9,7 @@ namespace Jalrerel.NorleTro
 {
     class VideoTest : Libraries.Testing.ThreadedTest
     {
-        VideoWindow tw;
+        VideoWindow window;
         private bool closed = false;
 
 		private IWPFTest _wpfImpl;
@@ -41,34 +41,34 @@ namespace Jalrerel.NorleTro
             // Intervals under 200 skip the run, and Counter is left unchanged.
             if (Interval < 200) return;
 
-            System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
-			sw.Start();
+            System.Diagnostics.Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
+			stopwatch.Start();
 
 			// Give the animation an extra 1.6 seconds
 			Interval += 1600;
 
-            // tw_Closed sets this, and the wait loop below watches it.
+            // window_Closed sets this, and the wait loop below watches it.
             closed = false;
 
 			// The window is built on the UI thread. The stopwatch is already running, so window
 			// setup counts toward the elapsed time.
 			Application.Invoke(() =>
 			{
-				tw = new VideoWindow();
-				tw.Implementation = WPFImpl;
+				window = new VideoWindow();
+				window.Implementation = WPFImpl;
 
-				tw.StopWatch = sw;
-				tw.Test = this;
-				tw.Interval = (int)Interval;
+				window.StopWatch = stopwatch;
+				window.Test = this;
+				window.Interval = (int)Interval;
 
-				tw.Closed += new EventHandler(tw_Closed);
+				window.Closed += new EventHandler(window_Closed);
 
-				tw.ShowInTaskbar = false;
-				tw.WindowStyle = WindowStyle.None;
-				tw.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-				tw.WindowState = WindowState.Maximized;
+				window.ShowInTaskbar = false;
+				window.WindowStyle = WindowStyle.None;
+				window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+				window.WindowState = WindowState.Maximized;
 
-				tw.Show();
+				window.Show();
 			});
 			
 			// Polls every 500 ms, so the run can end up to half a second after the interval.
@@ -78,18 +78,18 @@ namespace Jalrerel.NorleTro
 			}
             if (!closed)
             {
-                // Closing here raises tw_Closed, which works out the Counter.
-                Application.Invoke(() => { tw.Close(); });
+                // Closing here raises window_Closed, which works out the Counter.
+                Application.Invoke(() => { window.Close(); });
             }
         }
 
-        void tw_Closed(object sender, EventArgs e)
+        void window_Closed(object sender, EventArgs e)
         {
             // A score is only kept for a full-length run with at least 4 frames. For example, 300
             // frames × 307,200 / 1,000,000 = 92.16.
-            if (tw.StopWatch.ElapsedMilliseconds >= Interval && tw.FrameCount >= 4)
+            if (window.StopWatch.ElapsedMilliseconds >= Interval && window.FrameCount >= 4)
             {
-                Counter = (tw.FrameCount * WPFImpl.GetSceneCount()) / 1000000;
+                Counter = (window.FrameCount * WPFImpl.GetSceneCount()) / 1000000;
             }
 
             closed = true;
