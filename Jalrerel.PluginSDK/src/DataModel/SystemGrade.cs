@@ -7,7 +7,7 @@ namespace Jalrerel.PluginSDK.DataModel
 {
     /// <summary>
     /// Describes a groupings of several BenchmarkResults, which may be useful for identifying component strengths of a
-    /// system. SystemGRade(0) would be the structure that describes the graphical portion of the grade.
+    /// system. SystemGrade(0) would be the structure that describes the graphical portion of the grade.
     /// </summary>
     [Serializable]
     public class SystemGrade
@@ -69,9 +69,9 @@ namespace Jalrerel.PluginSDK.DataModel
                 CompositeResult t = b.FindResult(component.ResultID);
 
                 bool foundComponentResult = false;
-                // ID 128 is also scored when the baseline has no result for it, using
+                // RAMSize (128) is also scored when the baseline has no result for it, using
                 // b.TotalPhysicalMemory instead.
-                if (t != null || component.ResultID == 128)
+                if (t != null || component.ResultID == (int)CompositeResultID.RAMSize)
                 {
                     double res = b.TotalPhysicalMemory;
                     if (t != null)
@@ -79,18 +79,18 @@ namespace Jalrerel.PluginSDK.DataModel
 
                     if (Math.Abs(res) > double.Epsilon)
                     {
-                        double thisG = Logarize(res / component.Normal);
+                        double componentGrade = Logarize(res / component.Normal);
 
                         // Components weighted 0.010 or less never become the minimum, but they
                         // still count as found.
                         if (component.Weight > 0.010)
                         {
-                            if (thisG / Logarize(component.Weight) < minGrade)
+                            if (componentGrade / Logarize(component.Weight) < minGrade)
                             {
-                                minGrade = thisG / Logarize(component.Weight);
+                                minGrade = componentGrade / Logarize(component.Weight);
                                 // score is on a 0 to 10 scale. The returned value is the
                                 // component's ResultID, not its position in Components.
-                                score = thisG * 10;
+                                score = componentGrade * 10;
                                 minGradeIndex = component.ResultID;
                             }
                         }
@@ -124,7 +124,7 @@ namespace Jalrerel.PluginSDK.DataModel
                 CompositeResult t = b.FindResult(component.ResultID);
 
                 bool foundComponentResult = false;
-                if (t != null || component.ResultID == 128)
+                if (t != null || component.ResultID == (int)CompositeResultID.RAMSize)
                 {
                     double res = b.TotalPhysicalMemory;
                     if (t != null)
@@ -132,8 +132,8 @@ namespace Jalrerel.PluginSDK.DataModel
 
                     if (Math.Abs(res) > double.Epsilon)
                     {
-                        double thisG = Logarize(res/component.Normal);
-                        totalGrade += thisG * component.Weight;
+                        double componentGrade = Logarize(res/component.Normal);
+                        totalGrade += componentGrade * component.Weight;
                         foundComponentResult = true;
                     }
                 }

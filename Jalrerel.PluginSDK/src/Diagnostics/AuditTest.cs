@@ -279,27 +279,27 @@ namespace Jalrerel.PluginSDK.Diagnostics
                 b.AuditResults.Add(t);
 
             // go into subtests
-            foreach (AuditTest iter in SubTests)
+            foreach (AuditTest subTest in SubTests)
             {
                 // ParentKey is set before recursing, so each child is written after its parent
                 // with the link already in place.
-                iter.ExecuteResult.ParentKey = UniqueKey;
-                iter.CopyResults(b);
+                subTest.ExecuteResult.ParentKey = UniqueKey;
+                subTest.CopyResults(b);
             }
 
         }
 
-        private void AddToResults(List<AuditTestResult> list, AuditTestResult tNew)
+        private void AddToResults(List<AuditTestResult> list, AuditTestResult newResult)
         {
             // Each entry already in the list needs a non-null AuditTestKey, or Equals throws. A
             // replaced entry moves to the end of the list.
-            AuditTestResult old = list.Find(t => t.AuditTestKey.Equals(tNew.AuditTestKey));
+            AuditTestResult old = list.Find(t => t.AuditTestKey.Equals(newResult.AuditTestKey));
             if (old != null)
             {
                 list.Remove(old);
             }
 
-            list.Add(tNew);
+            list.Add(newResult);
         }
 
     

@@ -47,16 +47,14 @@ namespace Jalrerel.PluginSDK.Testing
         private void FromAppSetting(IPublicData data, String propertyName)
         {
             // retrieve property value from the static global settings...
-            String val = data.Settings.GetType().GetProperty(propertyName).GetValue(data.Settings, null).ToString();
-            Value = val;
+            Value = data.Settings.GetType().GetProperty(propertyName).GetValue(data.Settings, null).ToString();
         }
 
         public static TestSetting FindSetting(ICollection<TestSetting> settings, String name)
         {
             // Finds the first setting whose name matches exactly, including case. Returns null
             // when none match.
-            TestSetting setting = new List<TestSetting>(settings).Find(delegate(TestSetting candidate) { return candidate.Name.Equals(name); });
-            return setting;
+            return new List<TestSetting>(settings).Find(delegate(TestSetting candidate) { return candidate.Name.Equals(name); });
         }
 
         public static double FindNumericSetting(ICollection<TestSetting> settings, String name, String defaultValue)
