@@ -30,7 +30,7 @@ namespace Cylerio.Support
 
         private string product;
         private string productNamespace;
-        private string xNamespace;
+        private string appNamespace;
         private string assemblyPath;
         private bool beta;
         private bool isTrial;
@@ -58,8 +58,8 @@ namespace Cylerio.Support
         {
             WriteLog("OnCheckUpdates()");
 
-            WebClient w = new WebClient();
-            w.DownloadStringCompleted += (sender, e) =>
+            WebClient client = new WebClient();
+            client.DownloadStringCompleted += (sender, e) =>
                 {
                     if (!e.Cancelled && e.Error == null && e.Result != null && e.Result.Length > 0)
                     {
@@ -69,26 +69,26 @@ namespace Cylerio.Support
                         {
                             XmlReader reader = XmlReader.Create(new StringReader(e.Result), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
                             XmlSerializer serializer = new XmlSerializer(typeof(Update));
-                            Update conf = (Update)serializer.Deserialize(reader);
+                            Update update = (Update)serializer.Deserialize(reader);
 
-                            WriteLog("ReleaseDate: " + conf.ReleaseDate.ToShortDateString());
+                            WriteLog("ReleaseDate: " + update.ReleaseDate.ToShortDateString());
 
                             DateTime d = AssemblyUtils.RetrieveLinkerTimestamp(AssemblyPath);
 
                             DateTime latestRelease = (DateTime)GetState("release", DateTime.MinValue);
 
-                            if (conf.ReleaseDate > latestRelease || (bool)e.UserState)
+                            if (update.ReleaseDate > latestRelease || (bool)e.UserState)
                             {
-                                if (new Version(conf.Version) > CurrentVersion)
+                                if (new Version(update.Version) > CurrentVersion)
                                 {
-                                    SetState("release", conf.ReleaseDate);
+                                    SetState("release", update.ReleaseDate);
                                     if (NotifyAsk("A new update has been released." + Environment.NewLine + Environment.NewLine +
-                                        conf.ReleaseDate.ToShortDateString() + Environment.NewLine +
-                                        "VERSION: " + conf.Version + Environment.NewLine + Environment.NewLine +
-                                        conf.ReleaseNotes + Environment.NewLine + Environment.NewLine +
+                                        update.ReleaseDate.ToShortDateString() + Environment.NewLine +
+                                        "VERSION: " + update.Version + Environment.NewLine + Environment.NewLine +
+                                        update.ReleaseNotes + Environment.NewLine + Environment.NewLine +
                                         "Do you wish to download the update?"))
                                     {
-                                        ProcessLaunch.Web(conf.URL);
+                                        ProcessLaunch.Web(update.URL);
                                     }
                                 }
                                 else if ((bool)e.UserState)
@@ -111,7 +111,7 @@ namespace Cylerio.Support
                         WriteLog(e.Error.ToString());
                     }
                 };
-            w.DownloadStringAsync(new Uri("https://cylerio.com/files/" + ProductNamespace + "/CurrentVersion.xml"), verboseNotification);
+            client.DownloadStringAsync(new Uri("https://cylerio.com/files/" + ProductNamespace + "/CurrentVersion.xml"), verboseNotification);
         }
 
         public void BackgroundCheckUpdates()
@@ -387,7 +387,7 @@ namespace Cylerio.Support
 
         public string ProductNamespace { get { return this.productNamespace; } set { this.productNamespace = value; } }
 
-        public string Namespace { get { return this.xNamespace; } set { this.xNamespace = value; } }
+        public string Namespace { get { return this.appNamespace; } set { this.appNamespace = value; } }
 
         public string AssemblyPath { get { return this.assemblyPath; } set { this.assemblyPath = value; } }
 
@@ -420,7 +420,7 @@ namespace Cylerio.Support
 
         public void WriteLog(string message)
         {
-            if (this != null && log != null && log.BaseStream.CanWrite)
+            if (log != null && log.BaseStream.CanWrite)
                 log.WriteLine(DateTime.Now.ToLongTimeString() + " " + message);
         }
 

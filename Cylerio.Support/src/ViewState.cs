@@ -47,7 +47,7 @@ namespace Cylerio.Support
         {
             Stream stream = UseCompression ? new DeflateStream(reader, CompressionMode.Decompress) : reader;
 
-            ViewState vs = new ViewState();
+            ViewState viewState = new ViewState();
             BinaryFormatter formatter = new BinaryFormatter();
             formatter.AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple;
             SData s = (SData)formatter.Deserialize(stream);
@@ -56,11 +56,11 @@ namespace Cylerio.Support
             int i = 0;
             foreach (string key in s.Keys)
             {
-                vs.State.Add(key, s.Values[i]);
+                viewState.State.Add(key, s.Values[i]);
                 ++i;
             }
 
-            return vs;
+            return viewState;
         }
 
         [Serializable]

@@ -5,19 +5,19 @@ using System.Xml.Serialization;
 namespace Cylerio.Support
 {
     /// <summary>
-    /// Nofity the user of newer updates to be downloaded. (XML Serializable)
+    /// Notify the user of newer updates to be downloaded. (XML Serializable)
     /// </summary>
     [Serializable]
     [XmlInclude(typeof(Version))]
     public class Update
     {
         /// <summary>
-        /// The Date this update is release
+        /// The Date this update is released
         /// </summary>
         public DateTime ReleaseDate { get; set; }
 
         /// <summary>
-        /// The version number of teh update.
+        /// The version number of the update.
         /// </summary>
         public string Version { get; set; }
 
