@@ -118,18 +118,18 @@ namespace Jalrerel.Libraries.PICalc
             }
             // Converts decimal digits to bits for the MPIR precision, since one digit needs
             // log2(10) ≈ 3.32 bits; 100 places gives 332 bits.
-            uint converted = (uint)(DecimalPlaces / Math.Log10(2));
-            a = mpir.mpf_init2(converted);
-            b = mpir.mpf_init2(converted);
-            t = mpir.mpf_init2(converted);
-            p = mpir.mpf_init2(converted);
-            pi = mpir.mpf_init2(converted);
+            uint precisionBits = (uint)(DecimalPlaces / Math.Log10(2));
+            a = mpir.mpf_init2(precisionBits);
+            b = mpir.mpf_init2(precisionBits);
+            t = mpir.mpf_init2(precisionBits);
+            p = mpir.mpf_init2(precisionBits);
+            pi = mpir.mpf_init2(precisionBits);
 
-            temp = mpir.mpf_init2(converted);
-            a1 = mpir.mpf_init2(converted);
-            b1 = mpir.mpf_init2(converted);
-            t1 = mpir.mpf_init2(converted);
-            p1 = mpir.mpf_init2(converted);
+            temp = mpir.mpf_init2(precisionBits);
+            a1 = mpir.mpf_init2(precisionBits);
+            b1 = mpir.mpf_init2(precisionBits);
+            t1 = mpir.mpf_init2(precisionBits);
+            p1 = mpir.mpf_init2(precisionBits);
 
             // Cancel is reset here, so Initialize must be called again before each calculation
             // because the values are cleared at the end.
@@ -209,7 +209,7 @@ namespace Jalrerel.Libraries.PICalc
             long exp;
             // The returned digits carry no decimal point; exp gives the decimal exponent, which is
             // 1 for pi.
-            string piS = mpir.mpf_get_string(out exp, 10, (uint)DecimalPlaces, pi);
+            string digits = mpir.mpf_get_string(out exp, 10, (uint)DecimalPlaces, pi);
             mpir.mpf_clear(a);
             mpir.mpf_clear(b);
             mpir.mpf_clear(t);
@@ -220,7 +220,7 @@ namespace Jalrerel.Libraries.PICalc
             mpir.mpf_clear(b1);
             mpir.mpf_clear(t1);
             mpir.mpf_clear(p1);
-            return piS;
+            return digits;
         }
 
 		/// <summary>
