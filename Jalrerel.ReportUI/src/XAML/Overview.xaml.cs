@@ -1,7 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Globalization;
-
 namespace Jalrerel.ReportUI.XAML {
     using System;
     using System.Collections.Generic;
@@ -29,20 +25,20 @@ namespace Jalrerel.ReportUI.XAML {
         private void CopyCommand_Executed(object sender, ExecutedRoutedEventArgs e) {
             // Copy is always enabled, so with nothing selected this does nothing.
             if (this.listSystems.SelectedItem != null) {
-                System.Text.StringBuilder myNofImage = new System.Text.StringBuilder();
-                SystemItem sItem = (SystemItem)this.listSystems.SelectedItem;
+                System.Text.StringBuilder line = new System.Text.StringBuilder();
+                SystemItem systemItem = (SystemItem)this.listSystems.SelectedItem;
                 // Builds one space-separated line: the name, then each result text, with "-" where
                 // a result slot is empty.
-                myNofImage.Append(sItem.SystemName + " ");
-                foreach (ResultItem rItem in sItem.Results) {
-                    if (rItem != null) {
-                        myNofImage.Append(rItem.ResultText + " ");
+                line.Append(systemItem.SystemName + " ");
+                foreach (ResultItem resultItem in systemItem.Results) {
+                    if (resultItem != null) {
+                        line.Append(resultItem.ResultText + " ");
                     }
                     else {
-                        myNofImage.Append("- ");
+                        line.Append("- ");
                     }
                 }
-                Clipboard.SetText(myNofImage.ToString());
+                Clipboard.SetText(line.ToString());
             
 
             }
@@ -126,7 +122,7 @@ namespace Jalrerel.ReportUI.XAML {
             if (this.curSortCol == hdr && this.curAdorner.Direction == ListSortDirection.Ascending) {
 
                 dir = ListSortDirection.Descending;
-                sorter.Reversed = false;// control which way the lsit sorted
+                sorter.Reversed = false;// control which way the list sorted
             }
 
             // Set our temporary variables
@@ -261,19 +257,19 @@ namespace Jalrerel.ReportUI.XAML {
 
                 // Initialize the SystemName column
                 // adding sort code from here http://www.codeproject.com/KB/WPF/ObservableSort.aspx
-                GridViewColumnHeader gSysHdr = new GridViewColumnHeader();
-                gSysHdr.Content = "System Name";
-                gSysHdr.Tag = new PropertyComparer<SystemItem>("SystemName");
-                gSysHdr.Click += new RoutedEventHandler(this.oHdr_Click);
-                gSysHdr.Padding = new Thickness(6, 4, 8, 4);
-                gSysHdr.ToolTip = new ToolTip { Content = new TextBlock { Text = "Select a system to display system information." } };
+                GridViewColumnHeader systemNameHeader = new GridViewColumnHeader();
+                systemNameHeader.Content = "System Name";
+                systemNameHeader.Tag = new PropertyComparer<SystemItem>("SystemName");
+                systemNameHeader.Click += new RoutedEventHandler(this.oHdr_Click);
+                systemNameHeader.Padding = new Thickness(6, 4, 8, 4);
+                systemNameHeader.ToolTip = new ToolTip { Content = new TextBlock { Text = "Select a system to display system information." } };
 
-                GridViewColumn SystemNameColumn = new GridViewColumn {
+                GridViewColumn systemNameColumn = new GridViewColumn {
                     Width = 140,
-                    Header = gSysHdr,
+                    Header = systemNameHeader,
                     CellTemplate = (DataTemplate)this.mainPanel.Resources["tSystemName"]
                 };
-                gView.Columns.Add(SystemNameColumn);
+                gView.Columns.Add(systemNameColumn);
 
                 // Columns follow the result order of the first baseline. Other baselines are
                 // assumed to have their qualifying results in the same order.
@@ -286,23 +282,23 @@ namespace Jalrerel.ReportUI.XAML {
                         // not from the ID.
                         if (cResult.ID < 10) {
                             Result result = cResult.Root;
-                            GridViewColumnHeader gVHdr = new GridViewColumnHeader();
-                            gVHdr.Content = result.Header + " (" + result.Unit + ")";
+                            GridViewColumnHeader resultHeader = new GridViewColumnHeader();
+                            resultHeader.Content = result.Header + " (" + result.Unit + ")";
                             // The comparer sorts through SystemItem's indexer at this column's
                             // position, so the order depends on ResultItem.CompareTo, that is, on
                             // bar width.
-                            gVHdr.Tag = new PropertyComparer<SystemItem>() { PropertyName = "Item", PropertyIndexers = new object[] { curNumResults } };
-                            gVHdr.Click += new RoutedEventHandler(this.oHdr_Click);
-                            gVHdr.Padding = new Thickness(6, 4, 8, 4);
-                            gVHdr.ToolTip = new ToolTip { Content = new TextBlock { Text = result.Description } };
+                            resultHeader.Tag = new PropertyComparer<SystemItem>() { PropertyName = "Item", PropertyIndexers = new object[] { curNumResults } };
+                            resultHeader.Click += new RoutedEventHandler(this.oHdr_Click);
+                            resultHeader.Padding = new Thickness(6, 4, 8, 4);
+                            resultHeader.ToolTip = new ToolTip { Content = new TextBlock { Text = result.Description } };
 
-                            GridViewColumn ResultColumn = new GridViewColumn {
+                            GridViewColumn resultColumn = new GridViewColumn {
                                 Width = 120,
-                                Header = gVHdr,
+                                Header = resultHeader,
                                 CellTemplate = (DataTemplate)this.mainPanel.Resources["tResult" + curNumResults]
 
                             };
-                            gView.Columns.Add(ResultColumn);
+                            gView.Columns.Add(resultColumn);
                             curNumResults++;
                         }
                     }
@@ -315,9 +311,9 @@ namespace Jalrerel.ReportUI.XAML {
             this.listSystems.SelectedIndex = -1;
 
             if (this.IsTabSelected) {
-                foreach (SystemItem x in this.listSystems.ItemsSource) {
-                    if (x.SystemName.Equals("Current")) {
-                        this.listSystems.SelectedItem = x;
+                foreach (SystemItem system in this.listSystems.ItemsSource) {
+                    if (system.SystemName.Equals("Current")) {
+                        this.listSystems.SelectedItem = system;
                         break;
                     }
                 }
@@ -472,7 +468,7 @@ namespace Jalrerel.ReportUI.XAML {
                 sw.WriteLine("");
 
                 foreach (SystemInfoItem sysInfo in sysItem.Baseline.SystemInfo) {
-                    //add systwm summaries.
+                    //add system summaries.
                     if (sysInfo.Category.Equals("System Summary")) {
                         sw.WriteLine(sysInfo.Header + ": " + sysInfo.Value);
                     }
@@ -507,15 +503,15 @@ namespace Jalrerel.ReportUI.XAML {
                         if (grade > Double.Epsilon) {
                             string weakestComponentName = "Unknown";
                             // The weakest component is named only when its grade is below 8.0.
-                            // Indexes 1, 3, 4 and 128 override the result header with fixed names.
+                            // RAM, V2D, V3D and RAMSize override the result header with fixed names.
                             if (lowestGradeIndex >= 0 && lowestGrade < 8.0) {
                                 if (sysItem.Baseline.FindResult(lowestGradeIndex) != null)
                                     weakestComponentName = sysItem.Baseline.FindResult(lowestGradeIndex).Header;
-                                if (lowestGradeIndex == 3 || lowestGradeIndex == 4)
+                                if (lowestGradeIndex == (int)CompositeResultID.V2D || lowestGradeIndex == (int)CompositeResultID.V3D)
                                     weakestComponentName = "Video Card";
-                                if (lowestGradeIndex == 1)
+                                if (lowestGradeIndex == (int)CompositeResultID.RAM)
                                     weakestComponentName = "Memory Speed";
-                                if (lowestGradeIndex == 128)
+                                if (lowestGradeIndex == (int)CompositeResultID.RAMSize)
                                     weakestComponentName = "Amount of RAM";
                             }
 

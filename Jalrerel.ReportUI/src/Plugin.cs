@@ -312,9 +312,9 @@ namespace Jalrerel.ReportUI
                 // Build the report from there.
                 Jalrerel.ReportDomain.ReportBuilder.GenerateEntireReport(app);
             }
-            catch (System.Exception ex2)
+            catch (System.Exception ex)
             {
-                this.error = ex2;
+                this.error = ex;
             }
             ((System.Windows.Window)(app.Window)).Cursor = oldCursor;
             if (this.error != null)
@@ -430,15 +430,15 @@ namespace Jalrerel.ReportUI
             // through Plugin.Application.
             app = application;
 
-            System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
-            sw.Start();
+            System.Diagnostics.Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
+            stopwatch.Start();
             // Data must exist before HookUI runs, since the report control and handlers use it.
             // The T3 and T4 log lines record elapsed milliseconds for each step.
             app.Data = new Jalrerel.ReportDomain.PublicData(app);
-            app.WriteLog("T3 " + sw.ElapsedMilliseconds);
+            app.WriteLog("T3 " + stopwatch.ElapsedMilliseconds);
             this.HookUI();
-            app.WriteLog("T4 " + sw.ElapsedMilliseconds);
-            sw.Stop();
+            app.WriteLog("T4 " + stopwatch.ElapsedMilliseconds);
+            stopwatch.Stop();
 
             app.BatchCall += new Action<Batch.Call>(app_BatchCall);
         }
@@ -447,7 +447,7 @@ namespace Jalrerel.ReportUI
         /// Unknown batch commands are ignored. Single-result reports hold only the current
         /// baseline.
         /// </summary>
-        private void app_BatchCall(Jalrerel.PluginSDK.Batch.Call obj)
+        private void app_BatchCall(Batch.Call obj)
         {
             if (obj.Command.Equals("SaveBaseline"))
             {

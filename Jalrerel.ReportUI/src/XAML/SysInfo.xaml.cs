@@ -109,17 +109,17 @@ namespace Jalrerel.ReportUI.XAML
                                 // overwritten in place for each fallback.
                                 paths = new string[] { "Topic", "Category", "Header" };
                                 multiple = new object[] { item.Topic, sii.Category, "Tag" };
-                                SystemInfoItem[] all2 = SortUtils.SortedArray(all, null, paths, multiple);
-                                ObservableCollection<SystemInfoItem> sub = new ObservableCollection<SystemInfoItem>(new List<SystemInfoItem>(all2));
+                                SystemInfoItem[] labelled = SortUtils.SortedArray(all, null, paths, multiple);
+                                ObservableCollection<SystemInfoItem> sub = new ObservableCollection<SystemInfoItem>(new List<SystemInfoItem>(labelled));
 
                                 if (sub.Count <= 0) {
                                     multiple[2] = "Name";
-                                    all2 = SortUtils.SortedArray(all, null, paths, multiple);
-                                    if (all2.Length <= 0) {
+                                    labelled = SortUtils.SortedArray(all, null, paths, multiple);
+                                    if (labelled.Length <= 0) {
                                         multiple[2] = "Caption";
-                                        all2 = SortUtils.SortedArray(all, null, paths, multiple);
+                                        labelled = SortUtils.SortedArray(all, null, paths, multiple);
                                     }
-                                    foreach (SystemInfoItem sii2 in all2) { sub.Add(sii2); }
+                                    foreach (SystemInfoItem sii2 in labelled) { sub.Add(sii2); }
                                 }
 
                                 paths = new string[] { "Topic", "Category" };
@@ -133,11 +133,11 @@ namespace Jalrerel.ReportUI.XAML
                                 {
                                     foreach (SystemInfoItem sii2 in SortUtils.SortedArray(sub, new NETXPF.Library.SortUtils.PropertyComparer<SystemInfoItem>("Value")))
                                     {
-                                        TreeViewItem ti2 = new TreeViewItem() { Header = sii2.Value };
-                                        ti2.Tag = sii2.Instance;
-                                        ti2.Selected += new RoutedEventHandler(sysinfo_Selected);
+                                        TreeViewItem instanceNode = new TreeViewItem() { Header = sii2.Value };
+                                        instanceNode.Tag = sii2.Instance;
+                                        instanceNode.Selected += new RoutedEventHandler(sysinfo_Selected);
 
-                                        ti.Items.Add(ti2);
+                                        ti.Items.Add(instanceNode);
                                     }
                                 }
 

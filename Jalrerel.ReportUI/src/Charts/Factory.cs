@@ -75,14 +75,14 @@ namespace Jalrerel.ReportUI.Charts
             b.Title = gr.Name + " Grade";
             b.ValueLabel = "System Grade";
             b.KeyLabel = "System Name";
-            foreach (Baseline b2 in report.Baselines)
+            foreach (Baseline bl in report.Baselines)
             {
-                double gradeval = gr.ComputeGrade(b2);
+                double gradeval = gr.ComputeGrade(bl);
                 if (gradeval > 0)
                 {
                     b.Results.Add(new BarChart.ResultWithKey()
                     {
-                        Key = b2.Name,
+                        Key = bl.Name,
                         Value = gradeval
                     });
                 }
