@@ -71,7 +71,7 @@ namespace StressTest
                         zStop_Click(this, new RoutedEventArgs());
                     }
                     zStatus.Content = "RUNNING";
-                    zStatus.Background = System.Windows.Media.Brushes.DarkGreen;
+                    zStatus.Background = Brushes.DarkGreen;
                     zStartTime.Content = StartTime.ToShortDateString() + " " + StartTime.ToShortTimeString();
                     zDuration.Content = (DateTime.Now - StartTime).ToString();
                 }
@@ -79,12 +79,12 @@ namespace StressTest
                 {
                     if (Error)
                     {
-                        zStatus.Background = System.Windows.Media.Brushes.Red;
+                        zStatus.Background = Brushes.Red;
                         zStatus.Content = "FAILED";
                     }
                     else
                     {
-                        zStatus.Background = System.Windows.Media.Brushes.Blue;
+                        zStatus.Background = Brushes.Blue;
                         zStatus.Content = "IDLE";
                     }
                 }
@@ -102,16 +102,16 @@ namespace StressTest
             WarningAccepted = true;
             Error = false;
             Test.StartTest();
-            NETXPF.Library.Parallel.Background(new Action<object>(delegate(object o)
+            Parallel.Background(new Action<object>(delegate(object o)
             {
-                int trycount = 0;
+                int tries = 0;
                 // This waits for workers to report in, for at most 100 × 200 ms = 20 s. If none
                 // ever appear, the run is still marked started, and the next tick treats the
                 // shortfall as a dropped worker.
-                while (Test.ThreadsRunning <= 0 && trycount < 100)
+                while (Test.ThreadsRunning <= 0 && tries < 100)
                 {
                     System.Threading.Thread.Sleep(200);
-                    trycount++;
+                    tries++;
                 }
                 Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action<string>(delegate(string s)
                 {
@@ -137,7 +137,7 @@ namespace StressTest
             // wind down. Otherwise each tick would call stop again.
             Started = false;
             Test.StopTest();
-            NETXPF.Library.Parallel.Background(new Action<object>(delegate(object o)
+            Parallel.Background(new Action<object>(delegate(object o)
             {
                 // Start is re-enabled only after every worker has exited, so a new run cannot
                 // overlap the old one.
@@ -174,7 +174,7 @@ namespace StressTest
 
         private void zHelp_Click(object sender, RoutedEventArgs e)
         {
-            NETXPF.Library.ProcessLaunch.Web("http://www.cylerio.example/benchmarks/help_stress_test.aspx");
+            ProcessLaunch.Web("http://www.cylerio.example/benchmarks/help_stress_test.aspx");
         }
 
         /// <summary>
