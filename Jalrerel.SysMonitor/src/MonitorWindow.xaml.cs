@@ -131,8 +131,8 @@ namespace Jalrerel.SysMonitor
         {
             if (processListView.SelectedItem != null)
             {
-                var moi = (ProcessDataItem)processListView.SelectedItem;
-                this.m_SelectedProcessID = moi.ProcessId;
+                var item = (ProcessDataItem)processListView.SelectedItem;
+                this.m_SelectedProcessID = item.ProcessId;
             }
         }
 
@@ -143,7 +143,7 @@ namespace Jalrerel.SysMonitor
             {
                 // The handle is closed at once. The agent keeps running independently of this
                 // window.
-                Process p = NETXPF.Library.ProcessLaunch.Start("SysMon.exe");
+                Process p = ProcessLaunch.Start("SysMon.exe");
                 if (p != null)
                     p.Close();
 
@@ -155,8 +155,8 @@ namespace Jalrerel.SysMonitor
             }
             else
             {
-                Process[] pl = Process.GetProcessesByName("SysMon");
-                foreach (var proc in pl)
+                Process[] processes = Process.GetProcessesByName("SysMon");
+                foreach (var proc in processes)
                 {
                     // Every process named SysMon is killed, and each one is awaited so the button
                     // refresh below sees it gone.
@@ -231,7 +231,7 @@ namespace Jalrerel.SysMonitor
             {
                 // The summary file is handed to the shell, which opens it with the associated
                 // viewer.
-                Process p = NETXPF.Library.ProcessLaunch.Start(tempFolder + "SysMon.txt");
+                Process p = ProcessLaunch.Start(tempFolder + "SysMon.txt");
                 if (p != null)
                     p.Close();
             }
@@ -258,7 +258,7 @@ namespace Jalrerel.SysMonitor
 
         private void ButtonHelp_Click(object sender, RoutedEventArgs e)
         {
-            NETXPF.Library.ProcessLaunch.Web(@"http://www.code.msdn.microsoft.com/datasync"); // go to datasync
+            ProcessLaunch.Web(@"http://www.code.msdn.microsoft.com/datasync"); // go to datasync
         }
 
         #endregion
@@ -527,7 +527,7 @@ namespace Jalrerel.SysMonitor
 
         private void AddColumnHeader(GridView gv, string displayName, string bindingName, double width)
         {
-            var c = new GridViewColumn()
+            var column = new GridViewColumn()
             {
                 Width = width,
                 Header = new GridViewColumnHeader
@@ -537,14 +537,14 @@ namespace Jalrerel.SysMonitor
                     Padding = new Thickness(6, 4, 8, 4)
                 }
             };
-            ((GridViewColumnHeader)c.Header).Click += oHdr_Click;
+            ((GridViewColumnHeader)column.Header).Click += oHdr_Click;
             // Cells are built in code so that each column binds by the same property name its
             // comparer sorts on.
-            c.CellTemplate = new DataTemplate();
-            c.CellTemplate.VisualTree = new FrameworkElementFactory(typeof(TextBlock));
-            c.CellTemplate.VisualTree.SetBinding(TextBlock.TextProperty,
+            column.CellTemplate = new DataTemplate();
+            column.CellTemplate.VisualTree = new FrameworkElementFactory(typeof(TextBlock));
+            column.CellTemplate.VisualTree.SetBinding(TextBlock.TextProperty,
                     new Binding(bindingName));
-            gv.Columns.Add(c);
+            gv.Columns.Add(column);
         }
 
         private void RefreshListView()
