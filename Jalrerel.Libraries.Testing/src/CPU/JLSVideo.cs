@@ -104,13 +104,13 @@ namespace Jalrerel.Libraries.Testing.CPU
                 ms.Position = 0;
                 using (BinaryReader br = new BinaryReader(ms))
                 {
-                    int llFrameCount = br.ReadInt32();
+                    int storedFrameCount = br.ReadInt32();
                     // Replaces the count given to StartSession with the number of frames actually
                     // stored.
-                    FrameCount = llFrameCount;
+                    FrameCount = storedFrameCount;
                     frames = new Dictionary<int, byte[]>();
 
-                    for (int i = 0; i < llFrameCount; i++)
+                    for (int i = 0; i < storedFrameCount; i++)
                     {
                         int frameNum = br.ReadInt32();
                         int dataLen = br.ReadInt32();

@@ -71,7 +71,6 @@ namespace Jalrerel.Libraries.Testing {
 
 		// isCompleted indicates that the entire thread has completed
 		private bool isCompleted = false;
-		private System.EventHandler ProgressChangedEvent;
 
 		/// <summary>
 		/// Runs the tests when used as a background worker
@@ -94,13 +93,13 @@ namespace Jalrerel.Libraries.Testing {
 		/// </summary>
 		/// <param name="e"></param>
 		protected virtual void OnProgressChanged(EventArgs e) {
-			if ((ProgressChangedEvent != null)) {
+			if ((ProgressChanged != null)) {
 				// Notification is fire-and-forget. Any exception while dispatching is dropped, so
 				// progress reporting never stops a test.
 				try {
 					// dispatch notification without waiting for the handlers
 					// BeginInvoke takes a single target, so each handler is dispatched on its own.
-					foreach (EventHandler handler in ProgressChangedEvent.GetInvocationList())
+					foreach (EventHandler handler in ProgressChanged.GetInvocationList())
 						handler.BeginInvoke(this, e, new AsyncCallback(this.ProgressChangeComplete), this);
 				} catch (System.Exception) {
 				}
@@ -110,20 +109,17 @@ namespace Jalrerel.Libraries.Testing {
 		private void ProgressChangeComplete(System.IAsyncResult r) {
 		}
 
-		private System.EventHandler StatusChangedEvent;
-
-		private System.EventHandler CompleteEvent;
 		/// <summary>
 		/// Raise the Complete event when Complete has occurred
 		/// Synchronously
 		/// </summary>
 		/// <param name="e"></param>
 		protected virtual void OnComplete(EventArgs e) {
-			if ((CompleteEvent != null)) {
+			if ((Complete != null)) {
 				try {
 					// An exception from a handler is logged and swallowed. Handlers later in the
 					// invocation list are not called.
-					CompleteEvent(this, e);
+					Complete(this, e);
 				} catch (System.Exception exc) {
 					if (this.app != null)
 						app.WriteLog(exc.ToString());
@@ -132,12 +128,6 @@ namespace Jalrerel.Libraries.Testing {
 			if (this.app != null) this.app.WriteLog("OnComplete was raised - TestDispatcher");
 		}
 
-		private GenerateInfoTipDelegate GenerateInfoTipEvent;
-
-        /// <summary>
-        /// The event handler that fires when an exception is unhandled with in a thread.
-        /// </summary>
-		private EventHandler<UnhandledExceptionEventArgs> ErrorEvent;
 
 		/// <summary>
 		/// We do not reload the CurrentBaseline from the application
@@ -274,9 +264,9 @@ namespace Jalrerel.Libraries.Testing {
 				if (app != null)
 						// send to output window
 						app.Notify(msg);
-					else if (ErrorEvent != null) {
+					else if (Error != null) {
 					// event to main application
-					ErrorEvent(this, new UnhandledExceptionEventArgs(new Exception(msg), false));
+					Error(this, new UnhandledExceptionEventArgs(new Exception(msg), false));
 				}
 			}
 		}
@@ -395,10 +385,10 @@ namespace Jalrerel.Libraries.Testing {
 		/// </summary>
 		/// <param name="eventArgs">Information about the event</param>
 		private void OnStatusChanged(EventArgs eventArgs) {
-			if (StatusChangedEvent != null) {
+			if (StatusChanged != null) {
 				// Raised synchronously on the test thread. Handlers that touch a UI must marshal
 				// to it themselves, and a slow handler delays the tests.
-				StatusChangedEvent(this, eventArgs);
+				StatusChanged(this, eventArgs);
 			}
 		}
 
@@ -442,9 +432,9 @@ namespace Jalrerel.Libraries.Testing {
 		/// </summary>
 		public object InfoTip {
 			get {
-				if (GenerateInfoTipEvent != null) {
+				if (GenerateInfoTip != null) {
 					// With several subscribers only the last handler's return value is used.
-					return GenerateInfoTipEvent(this, currentTestGroup);
+					return GenerateInfoTip(this, currentTestGroup);
 				}
 				return null;
 			}
@@ -499,145 +489,27 @@ namespace Jalrerel.Libraries.Testing {
 		/// <summary>
 		/// Indicates a specific event occurred
 		/// </summary>
-		public event EventHandler ProgressChanged {
-			add {
-				// Use System.Delegate.Combine for moniker multicast delegate
-				System.EventHandler oldHandler;
-				System.EventHandler tempHandler;
-				oldHandler = ProgressChangedEvent;
-				// Lock-free subscription. If another thread changed the field between the read and
-				// CompareExchange, the loop retries with the newer delegate. The other event
-				// accessors below follow the same pattern.
-				do {
-					tempHandler = oldHandler;
-					System.Delegate newHandler = System.Delegate.Combine(tempHandler, value);
-					oldHandler = System.Threading.Interlocked.CompareExchange(ref this.ProgressChangedEvent, ((EventHandler)(newHandler)), tempHandler);
-				} while ((oldHandler != tempHandler));
-			}
-			remove {
-				// Use System.Delegate.Remove for multicast delegate
-				System.EventHandler oldHandler;
-				System.EventHandler tempHandler;
-				oldHandler = ProgressChangedEvent;
-				do {
-					tempHandler = oldHandler;
-					System.Delegate newHandler = System.Delegate.Remove(tempHandler, value);
-					oldHandler = System.Threading.Interlocked.CompareExchange(ref this.ProgressChangedEvent, ((EventHandler)(newHandler)), tempHandler);
-				} while ((oldHandler != tempHandler));
-			}
-		}
+		public event EventHandler ProgressChanged;
 
 		/// <summary>
 		/// Indicates a specific event occurred
 		/// </summary>
-		public event EventHandler StatusChanged {
-			add {
-				// Use System.Delegate.Combine for moniker multicast delegate
-				System.EventHandler oldHandler;
-				System.EventHandler tempHandler;
-				oldHandler = StatusChangedEvent;
-				do {
-					tempHandler = oldHandler;
-					System.Delegate newHandler = System.Delegate.Combine(tempHandler, value);
-					oldHandler = System.Threading.Interlocked.CompareExchange(ref this.StatusChangedEvent, ((EventHandler)(newHandler)), tempHandler);
-				} while ((oldHandler != tempHandler));
-			}
-			remove {
-				// Use System.Delegate.Remove for multicast delegate
-				System.EventHandler oldHandler;
-				System.EventHandler tempHandler;
-				oldHandler = StatusChangedEvent;
-				do {
-					tempHandler = oldHandler;
-					System.Delegate newHandler = System.Delegate.Remove(tempHandler, value);
-					oldHandler = System.Threading.Interlocked.CompareExchange(ref this.StatusChangedEvent, ((EventHandler)(newHandler)), tempHandler);
-				} while ((oldHandler != tempHandler));
-			}
-		}
+		public event EventHandler StatusChanged;
 
 		/// <summary>
 		/// Indicates that the TestDispatcher has completed
 		/// </summary>
-		public event EventHandler Complete {
-			add {
-				// Use System.Delegate.Combine for moniker multicast delegate
-				System.EventHandler oldHandler;
-				System.EventHandler tempHandler;
-				oldHandler = CompleteEvent;
-				do {
-					tempHandler = oldHandler;
-					System.Delegate newHandler = System.Delegate.Combine(tempHandler, value);
-					oldHandler = System.Threading.Interlocked.CompareExchange(ref this.CompleteEvent, ((EventHandler)(newHandler)), tempHandler);
-				} while ((oldHandler != tempHandler));
-			}
-			remove {
-				// Use System.Delegate.Remove for multicast delegate
-				System.EventHandler oldHandler;
-				System.EventHandler tempHandler;
-				oldHandler = CompleteEvent;
-				do {
-					tempHandler = oldHandler;
-					System.Delegate newHandler = System.Delegate.Remove(tempHandler, value);
-					oldHandler = System.Threading.Interlocked.CompareExchange(ref this.CompleteEvent, ((EventHandler)(newHandler)), tempHandler);
-				} while ((oldHandler != tempHandler));
-			}
-		}
+		public event EventHandler Complete;
 
 		/// <summary>
 		/// A delegate that can be set to generate the information for an InfoTip
 		/// </summary>
-		public event GenerateInfoTipDelegate GenerateInfoTip {
-			add {
-				// Use System.Delegate.Combine for moniker multicast delegate
-				GenerateInfoTipDelegate oldHandler;
-				GenerateInfoTipDelegate tempHandler;
-				oldHandler = GenerateInfoTipEvent;
-				do {
-					tempHandler = oldHandler;
-					System.Delegate newHandler = System.Delegate.Combine(tempHandler, value);
-					oldHandler = System.Threading.Interlocked.CompareExchange(ref this.GenerateInfoTipEvent, ((GenerateInfoTipDelegate)(newHandler)), tempHandler);
-				} while ((oldHandler != tempHandler));
-			}
-			remove {
-				// Use System.Delegate.Remove for multicast delegate
-				GenerateInfoTipDelegate oldHandler;
-				GenerateInfoTipDelegate tempHandler;
-				oldHandler = GenerateInfoTipEvent;
-				do {
-					tempHandler = oldHandler;
-					System.Delegate newHandler = System.Delegate.Remove(tempHandler, value);
-					oldHandler = System.Threading.Interlocked.CompareExchange(ref this.GenerateInfoTipEvent, ((GenerateInfoTipDelegate)(newHandler)), tempHandler);
-				} while ((oldHandler != tempHandler));
-			}
-		}
+		public event GenerateInfoTipDelegate GenerateInfoTip;
 
 		/// <summary>
 		/// indicates an unexpected error occurred and will be thrown from a different thread
 		/// </summary>
-		public event EventHandler<UnhandledExceptionEventArgs> Error {
-			add {
-				// Use System.Delegate.Combine for moniker multicast delegate
-				EventHandler<UnhandledExceptionEventArgs> oldHandler;
-				EventHandler<UnhandledExceptionEventArgs> tempHandler;
-				oldHandler = ErrorEvent;
-				do {
-					tempHandler = oldHandler;
-					System.Delegate newHandler = System.Delegate.Combine(tempHandler, value);
-					oldHandler = System.Threading.Interlocked.CompareExchange(ref this.ErrorEvent, ((EventHandler<UnhandledExceptionEventArgs>)(newHandler)), tempHandler);
-				} while ((oldHandler != tempHandler));
-			}
-			remove {
-				// Use System.Delegate.Remove for multicast delegate
-				EventHandler<UnhandledExceptionEventArgs> oldHandler;
-				EventHandler<UnhandledExceptionEventArgs> tempHandler;
-				oldHandler = ErrorEvent;
-				do {
-					tempHandler = oldHandler;
-					System.Delegate newHandler = System.Delegate.Remove(tempHandler, value);
-					oldHandler = System.Threading.Interlocked.CompareExchange(ref this.ErrorEvent, ((EventHandler<UnhandledExceptionEventArgs>)(newHandler)), tempHandler);
-				} while ((oldHandler != tempHandler));
-			}
-		}
+		public event EventHandler<UnhandledExceptionEventArgs> Error;
 		#endregion
 
 		#region constructors

@@ -20,12 +20,12 @@ namespace Jalrerel.Libraries.Testing.HDD
         /// </summary>
         public override void Reset()
         {
-            var d = drive;
-			lock (d)
+            var savedDrive = drive;
+			lock (savedDrive)
 			{
                 drive = null;
 				base.Reset();
-				drive = d;
+				drive = savedDrive;
 			}
         }
 
